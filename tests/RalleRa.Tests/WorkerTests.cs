@@ -1,0 +1,86 @@
+namespace RalleRa.Tests;
+
+public class WorkerTests
+{
+    private static Task<string> Run(BGWorker worker, List<ProgressChanged>? progress = null)
+    {
+        var done = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+        worker.OnCompleted += (s, count) => done.TrySetResult("completed " + count);
+        worker.OnFailed += (s, msg) => done.TrySetResult("failed " + msg);
+        worker.OnProgress += (s, p) => { lock (progress ?? new()) progress?.Add(p); };
+        worker.Start();
+        return done.Task.WaitAsync(TimeSpan.FromSeconds(30));
+    }
+
+    [Fact]
+    public async Task FileDownloadWorker_ResumesPartialFileAndReportsProgress()
+    {
+        using var server = new TestServer();
+        using var dir = new TempDir();
+        var data = Enumerable.Range(0, 50000).Select(i => (byte)(i * 7)).ToArray();
+        server.Add("/patch.gfz", data);
+        var path = dir.File("patch.gfz");
+        File.WriteAllBytes(path, data.Take(20000).ToArray());
+        var progress = new List<ProgressChanged>();
+
+        var result = await Run(new FileDownloadWorker(server.Base + "/patch.gfz", path), progress);
+
+        Assert.Equal("completed 50000", result);
+        Assert.Equal(data, File.ReadAllBytes(path));
+        Assert.Contains("/patch.gfz bytes=20000-", server.Requests);
+        await Task.Delay(200);
+        lock (progress) Assert.Contains(progress, p => p.BytesReceived == 50000 && p.TotalBytesToReceive == 50000);
+    }
+
+    [Fact]
+    public async Task FileDownloadWorker_FailsAfterRetriesForMissingFile()
+    {
+        using var server = new TestServer();
+        using var dir = new TempDir();
+
+        var result = await Run(new FileDownloadWorker(server.Base + "/none.gfz", dir.File("none.gfz")));
+
+        Assert.StartsWith("failed Web error", result);
+        Assert.Equal(3, server.Requests.Count);
+    }
+
+    [Fact]
+    public async Task FolderCopyAndDelete_CopyTreeThenDeleteIt()
+    {
+        using var dir = new TempDir();
+        var source = dir.File("src");
+        Directory.CreateDirectory(Path.Combine(source, "sub", "deeper"));
+        File.WriteAllText(Path.Combine(source, "a.txt"), "a");
+        File.WriteAllText(Path.Combine(source, "sub", "b.txt"), "b");
+        File.WriteAllText(Path.Combine(source, "sub", "deeper", "c.txt"), "c");
+        File.SetAttributes(Path.Combine(source, "a.txt"), FileAttributes.ReadOnly);
+        var target = dir.File("dst");
+        var progress = new List<ProgressChanged>();
+
+        var copied = await Run(new FolderCopyWorkController(source, target), progress);
+
+        Assert.Equal("completed 3", copied);
+        Assert.Equal("c", File.ReadAllText(Path.Combine(target, "sub", "deeper", "c.txt")));
+        await Task.Delay(200);
+        lock (progress) Assert.Contains(progress, p => p.BytesReceived == 3 && p.TotalBytesToReceive == 3);
+
+        var deleted = await Run(new FolderDeleteWorkController(target));
+
+        Assert.Equal("completed 3", deleted);
+        Assert.False(Directory.Exists(target));
+    }
+
+    [Fact]
+    public void HashVersion_ReadsNamesAndHashes()
+    {
+        using var dir = new TempDir();
+        var path = dir.File("NX_HASH_VER_5.gfz");
+        File.WriteAllLines(path, new[] { "2", @"U1Project\a.pak", "AABBCCDD", "U1Project.exe", "11223344" });
+
+        var hash = new HashVersion(path);
+
+        Assert.Equal(2, hash.FileCount);
+        Assert.Equal("U1Project.exe", hash.HashDatas[1].FilePathName);
+        Assert.Equal("AABBCCDD", hash.HashDatas[0].FileHash);
+    }
+}
