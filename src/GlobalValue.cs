@@ -20,6 +20,13 @@ namespace RalleRa
         [Description("Wave")] Wave = 7,
         [Description("SyvovoVision2NX")] TVNX = 8,
         [Description("CityGolf")] CITYGOLF = 9,
+        [Description("korea_world_golfnow")] korea_world_golfnow,
+        [Description("simgolf2_golfnow")] simgolf2_golfnow,
+        [Description("seongjin3_golfnow")] seongjin3_golfnow,
+        [Description("simgolf1_star_ii")] simgolf1_star_ii,
+        [Description("simgolf1_fly_ii")] simgolf1_fly_ii,
+        [Description("seongjin3_top1")] seongjin3_top1,
+        [Description("damisc_kingtigerkakao")] damisc_kingtigerkakao,
     }
 
     /// <summary>

@@ -107,9 +107,9 @@ public class LogController
     {
         Show(LogState.Show, msg, args);
     }
-    public static void Info(string msg, params object[] args)
+    public static void Info(string message, params object[] args)
     {
-        Show(LogState.Info, msg, args);
+        Show(LogState.Info, message, args);
     }
     public static void Warning(string msg, params object[] args)
     {

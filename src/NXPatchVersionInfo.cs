@@ -1,4 +1,3 @@
-using RalleRa.Delegate;
 using RalleRa.Libs;
 using System;
 using System.Xml.Serialization;

@@ -56,6 +56,8 @@ namespace RalleRa
 
         public int BackupVersion { get; set; } = -1;
 
+        public PatchInfo() { }
+
         /// <summary>
         /// Builds patch info from the server's NX version data; versionInfo.Launcher and Client
         /// must be non-null or this throws.

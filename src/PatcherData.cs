@@ -1,5 +1,4 @@
 using System.Net.Http;
-using RalleRa.Delegate;
 using RalleRa.Libs;
 
 namespace RalleRa
@@ -99,9 +98,9 @@ namespace RalleRa
                     address = address.Substring(0, address.Length - 1);
                 }
 
-                // Relies on GameType enum order: every value at or after NX is treated as
+                // Relies on GameType enum order: every value at or after TVNX is treated as
                 // NX-style.
-                if (GameType >= GameType.NX)
+                if (GameType >= GameType.TVNX)
                 {
                     address = ServerAddress + $@"/{BasePath.ServerClientPath}";
                 }
@@ -121,7 +120,7 @@ namespace RalleRa
                     address = address.Substring(0, address.Length - 1);
                 }
 
-                if (GameType >= GameType.NX)
+                if (GameType >= GameType.TVNX)
                 {
                     address = ServerAddress + $@"/{BasePath.ServerClientPath}";
                 }
@@ -145,7 +144,7 @@ namespace RalleRa
 
             // Init-only properties are reassigned here, which is allowed only inside the
             // constructor.
-            if (GameType >= GameType.NX)
+            if (GameType >= GameType.TVNX)
             {
                 PatchInfoFile = BasePath.VersionFileName;
                 VersionFile = BasePath.ClientPatchVersionFileName;
@@ -165,7 +164,7 @@ namespace RalleRa
         /// </summary>
         public bool SetVersion(VersionState state, int version)
         {
-            if (GameType >= GameType.NX)
+            if (GameType >= GameType.TVNX)
             {
                 if (string.IsNullOrEmpty(VersionFilePath)) return false;
                 return NXPatchVersionInfo.Save(VersionFilePath, version);
@@ -195,7 +194,7 @@ namespace RalleRa
         /// </summary>
         public int GetVersion(PatchState state)
         {
-            if (GameType >= GameType.NX)
+            if (GameType >= GameType.TVNX)
             {
                 var nxPatchVersion = NXPatchVersionInfo.Load(VersionFilePath);
                 if (nxPatchVersion == null) return -1;
@@ -230,11 +229,11 @@ namespace RalleRa
         /// </summary>
         public VersionState GetVersionState(PatchState state)
         {
-            if (PatchState.StartPatch <= state && state <= PatchState.Finish) return VersionState.PatchVersion;
-            if (PatchState.StartRecovery <= state && state <= PatchState.FileApply) return VersionState.RecoveryPatchVersion;
-            if (PatchState.FileCRCChecking <= state && state <= PatchState.MacroResult) return VersionState.CCPatchVersion;
+            if (PatchState.StartPatch <= state && state <= PatchState.PatchApplyErrorRepair) return VersionState.PatchVersion;
+            if (PatchState.RecoveryStartPatch <= state && state <= PatchState.RecoveryPatchApplyErrorRepair) return VersionState.RecoveryPatchVersion;
+            if (PatchState.CCDownloadFileSize <= state && state <= PatchState.CCPatchApplyErrorRepair) return VersionState.CCPatchVersion;
 
-            if (PatchState.StartCCPatch <= state && state <= PatchState.IsBINApply) return VersionState.CCPatchVersion;
+            if (PatchState.CCBackgroundDownloadFileSize <= state && state <= PatchState.CCBackgroundDownloadPatchFileCRCCheck) return VersionState.CCPatchVersion;
 
             return VersionState.PatchVersion;
         }

@@ -11,6 +11,30 @@ namespace RalleRa
     /// </summary>
     internal static class RTPatch
     {
+        // Callback ids passed to RTPatchApplyCallback, numbered in the order the callback handles
+        // them; id 21 has no name and is ignored.
+        public const int UID_ERR_WARN_MSG_RECORD = 1;
+        public const int UID_ERR_WARN_STRING_NOT_FOUND = 2;
+        public const int UID_ERR_FATAL_MSG_RECORD = 3;
+        public const int UID_ERR_FATAL_MALLOC_FAILED = 4;
+        public const int UID_PATCH_PERCENT = 5;
+        public const int UID_PATCH_APPLY_FILE_COUNT = 6;
+        public const int UID_PATCH_FILE_START = 7;
+        public const int UID_PATCH_FILE_END = 8;
+        public const int UID_USER_MSG_PATCH_COMPLETE = 9;
+        public const int UID_USER_MSG_PATCH_COMPLETE_SELF_UPDATE = 10;
+        public const int UID_PATCH_FILE_COMMENT = 11;
+        public const int UID_PATCH_FILE_INVALID = 12;
+        public const int UID_ERR_WARN_ADDITIONAL_SOFTWARE = 13;
+        public const int UID_ERR_WARN_ADDITIONAL_INFORMATION = 14;
+        public const int UID_USER_ENTER_PASSWORD = 15;
+        public const int UID_USER_INVALID_PASSWORD = 16;
+        public const int UID_USER_SWITCH_DISK = 17;
+        public const int UID_USER_BAD_PATCH_DISK = 18;
+        public const int UID_USER_CONFIRMATION_DIALOG = 19;
+        public const int UID_USER_LOCATION_DIALOG = 20;
+        public const int UID_USER_STARTING_SYSTEM_SEARCH = 22;
+
         // Specifies the name for the RTPATCH library in a Windows 32-bit environment.
         public const string RTPatch32DLL = "Libs/RTPatch/patchw32.dll";
 

@@ -46,6 +46,8 @@ namespace RalleRa
         [XmlElement("CCOldVersionInfo")]
         public CCVersionInfo[] CCVersionInfos { get; set; }
 
+        public CCPatchInfo() { }
+
         public CCPatchInfo(NXVersionInfo versionInfo) : base(versionInfo)
         {
         }

@@ -65,7 +65,7 @@ namespace RalleRa
             LogShow(LogState.Error, msg, args);
         }
 
-        public void LogFormat(Status status, PatchState state, string msg, ErrorCode errorCode = ErrorCode.None)
+        public void LogFormat(Status status, PatchState state, string msg = "", ErrorCode errorCode = ErrorCode.None)
         {
             string statusText = string.Empty;
             // With Status.None the status bracket is left out entirely, along with its leading
@@ -85,7 +85,7 @@ namespace RalleRa
             LogError($"[{(int)state}. {state}]{statusText} {msg} | Code : {(int)errorCode}.{errorCode}");
         }
 
-        public void LogFormat(Status status, PatchState state, PatchState nextState, string msg, ErrorCode errorCode = ErrorCode.None)
+        public void LogFormat(Status status, PatchState state, PatchState nextState, string msg = "", ErrorCode errorCode = ErrorCode.None)
         {
             string statusText = string.Empty;
             if (status != Status.None)

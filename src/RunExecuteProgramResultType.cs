@@ -1,0 +1,8 @@
+namespace RalleRa;
+
+public enum RunExecuteProgramResultType
+{
+    RunOk,
+    RunPassed,
+    RunFailed,
+}
