@@ -20,9 +20,9 @@ namespace RalleRa
         private List<PatcherPage> PatcherPageManager { get; set; } = new List<PatcherPage>();
 
         /// <summary>
-        /// LauncherArgs is accepted but not read here.
+        /// args is accepted but not read here.
         /// </summary>
-        public MainWindow(Forms.NotifyIcon notifyIcon, string[]? LauncherArgs = null)
+        public MainWindow(Forms.NotifyIcon notifyIcon, string[]? args = null)
         {
             InitializeComponent();
 

@@ -1,6 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
 using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using RalleRa.Resources;
 
 namespace RalleRa
 {
@@ -8,7 +16,7 @@ namespace RalleRa
     /// View model of the main window. The static paths are read before anything is logged, so
     /// they must not log themselves.
     /// </summary>
-    public class MainWindowViewModel
+    public class MainWindowViewModel : ViewModelBase
     {
         /// <summary>
         /// The running launcher's folder, with no trailing separator.
@@ -49,6 +57,149 @@ namespace RalleRa
                 LogController.Error($"[CheckNewLauncherFile] {newLauncherPath} | Code : {ErrorCode.DeleteFileFailed.ToInt()}.{ErrorCode.DeleteFileFailed}");
             }
             return false;
+        }
+
+        private MainWindow MainWindow { get; }
+        private System.Windows.Forms.NotifyIcon NotifyIcon { get; }
+
+        public LauncherSettingData LauncherSettingData { get; }
+        public ServerInfoData ServerInfoData { get; private set; }
+        /// <summary>
+        /// One entry a patcher page, in page order: the NX product first, then the installed and
+        /// the searched games.
+        /// </summary>
+        public List<GameInfo> GameInfoList { get; } = new List<GameInfo>();
+        /// <summary>
+        /// Takes a LanguageType name ("KR") and makes that language the launcher's.
+        /// </summary>
+        public ICommand CultureCommand { get; }
+
+        public MainWindowViewModel(MainWindow window, System.Windows.Forms.NotifyIcon notifyIcon)
+        {
+            MainWindow = window;
+            NotifyIcon = notifyIcon;
+            LauncherSettingData = LauncherSettingData.LoadData(LaunchSettingDataPath);
+            CultureCommand = new DelegateCommand(SetCulture);
+            ApplyCulture(LauncherSettingData.SelectLanguage);
+        }
+
+        private void SetCulture(object parameter)
+        {
+            LauncherSettingData.SelectLanguage = EnumHelper.GetDescription(Enum.Parse<LanguageType>((string)parameter));
+            LauncherSettingData.SaveData(LaunchSettingDataPath);
+            Properties.Settings.Default.Language = LauncherSettingData.SelectLanguage;
+            Properties.Settings.Default.Save();
+            ApplyCulture(LauncherSettingData.SelectLanguage);
+            LogInfo($"[MainWindowViewModel] SetCulture {LauncherSettingData.SelectLanguage}");
+        }
+
+        private static void ApplyCulture(string culture)
+        {
+            var currentCulture = new CultureInfo(culture.Replace('_', '-'));
+            Thread.CurrentThread.CurrentCulture = currentCulture;
+            Thread.CurrentThread.CurrentUICulture = currentCulture;
+            LangStr.Culture = currentCulture;
+        }
+
+        /// <summary>
+        /// Loads the server list beside the launcher (shutting down without it) and finds the
+        /// games to show.
+        /// </summary>
+        public void WindowLoaded()
+        {
+            string serverInfoPath = LauncherDir + "\\ServerInfo.gfz";
+            ServerInfoData = ServerInfoData.LoadData<ServerInfoData>(serverInfoPath);
+            if (ServerInfoData == null)
+            {
+                ErrorCode errorCode = ErrorCode.NotFindServerInfoFile;
+                LogError($"[MainWindowViewModel] {serverInfoPath} | Code : {(int)errorCode}.{errorCode}");
+                MessageBoxExtension.Error(errorCode.ToString(), (int)errorCode, serverInfoPath);
+                Application.Current?.Shutdown();
+                return;
+            }
+
+            GameInfoList.Clear();
+            bool isStartUpdate = LauncherSettingData.IsStartUpdate;
+
+            // The NX product of LauncherConfig lives beside the launcher; it is listed even before
+            // it is installed, so its page can restore it from the backup.
+            var launcherConfig = new LauncherConfig();
+            string clientRoot = LauncherDir + "\\" + BasePath.ClientRootFolderName;
+            var clientInfo = new GameInfo(clientRoot, launcherConfig.Server, clientRoot, clientRoot + "\\" + BasePath.ClientFileName, isStartUpdate);
+            clientInfo.GameType = EnumHelper.GetGameType(launcherConfig.GameType);
+            AddGameInfo(clientInfo);
+
+            foreach (var gameRegistry in RegisterHelper.GetGameRegistry(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall", "DisplayName", "RalleRa", msg => LogWarning($"[MainWindowViewModel] GetGameRegistry : {msg}")))
+            {
+                gameRegistry.GameBinPath = gameRegistry.InstallLocation + "\\Bin64";
+                if (!gameRegistry.GameBinPath.DirectoryExists()) gameRegistry.GameBinPath = gameRegistry.InstallLocation + "\\Bin32";
+                if (!gameRegistry.GameBinPath.DirectoryExists()) continue;
+                gameRegistry.GameFileFullPath = Directory.GetFiles(gameRegistry.GameBinPath, "*.exe").FirstOrDefault() ?? string.Empty;
+                AddGameInfo(new GameInfo(gameRegistry, isStartUpdate));
+            }
+
+            if (LauncherSettingData.IsGameSearch && LauncherSettingData.GameRoot.DirectoryExists())
+            {
+                foreach (var binName in new[] { "Bin64", "Bin32" })
+                {
+                    foreach (var binPath in Directory.GetDirectories(LauncherSettingData.GameRoot, binName, SearchOption.AllDirectories))
+                    {
+                        string exePath = Directory.GetFiles(binPath, "*.exe").FirstOrDefault(file => EnumHelper.GetGameType(file) != GameType.None);
+                        if (exePath != null) AddGameInfo(new GameInfo(Path.GetDirectoryName(binPath), binPath, exePath, isStartUpdate));
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Skips unknown games and a game already listed from the same install folder.
+        /// </summary>
+        private void AddGameInfo(GameInfo gameInfo)
+        {
+            if (gameInfo.GameType == GameType.None) return;
+            if (GameInfoList.Any(info => string.Equals(info.InstallLocation, gameInfo.InstallLocation, StringComparison.OrdinalIgnoreCase))) return;
+
+            LogInfo($"[MainWindowViewModel] Game {gameInfo.GameType} / {gameInfo.Country} / {gameInfo.GameFileFullPath}");
+            GameInfoList.Add(gameInfo);
+        }
+
+        public void WindowClosing()
+        {
+            LauncherSettingData.SaveData(LaunchSettingDataPath);
+        }
+
+        public void RestartLauncher(string path)
+        {
+            try
+            {
+                LogInfo($"[MainWindowViewModel] RestartLauncher {path}");
+                Process.Start(new ProcessStartInfo(path) { UseShellExecute = true, WorkingDirectory = LauncherDir });
+                Application.Current.Shutdown();
+            }
+            catch (Exception ex)
+            {
+                ErrorCode errorCode = ErrorCode.RestartLauncherException;
+                LogError($"[MainWindowViewModel] RestartLauncher {path} : {ex.Message} | Code : {(int)errorCode}.{errorCode}");
+                MessageBoxExtension.Error(ex.Message, (int)errorCode, path);
+            }
+        }
+
+        /// <summary>
+        /// Starts the game in its own folder with the arguments joined by spaces.
+        /// </summary>
+        public void GameStart(Page page, string file, string[] args)
+        {
+            string arguments = string.Join(" ", args);
+            try
+            {
+                Process.Start(new ProcessStartInfo(file, arguments) { WorkingDirectory = Path.GetDirectoryName(file) });
+                LogInfo($"[MainWindowViewModel] GameStart {file} {arguments}");
+            }
+            catch (Exception ex)
+            {
+                LogError($"[MainWindowViewModel] GameStart {file} {arguments} : {ex.Message}");
+                MessageBoxExtension.Error($"{ex.Message}\n{file}");
+            }
         }
 
         /// <summary>

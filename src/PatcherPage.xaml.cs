@@ -1,6 +1,3 @@
-using RalleRa.UI.Custom;
-using RalleRa.UI.View;
-using RalleRa.ViewModel;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -242,7 +242,7 @@ namespace RalleRa
                 GameSettingData.StartUpdate = GameInfo.IsStartUpdate;
 
             string serverType = GameSettingData.ServerType;
-            if (GameInfo.GameType >= GameType.GNV3)
+            if (GameInfo.GameType >= GameType.TVNX)
             {
                 serverType = LauncherConfig.Server;
                 GameSettingData.ServerType = serverType;
@@ -558,7 +558,7 @@ namespace RalleRa
                         SetUILabel(RalleRa.Resources.LangStr.TEXT_MESSAGE_40);
                         FileExtension.FileDelete(patcherFilePath);
 
-                        if (patcherData.GameType >= GameType.GNV3)
+                        if (patcherData.GameType >= GameType.TVNX)
                         {
                             Version otherVersion = new Version(patcherFileTime);
                             Version thisVersion = Assembly.GetExecutingAssembly().GetName().Version;
@@ -616,7 +616,7 @@ namespace RalleRa
                         string patcherFileName = patcherData.PatchInfo.NeedPatcherPatch.PatcherFileName;
                         string downloadFilePath = MainWindowViewModel.LauncherDir + @"/" + patcherFileName;
                         string patchDataFileServerAddress = patchServerAddress + @"/" + patcherFileName;
-                        if (patcherData.GameType >= GameType.GNV3)
+                        if (patcherData.GameType >= GameType.TVNX)
                             patchDataFileServerAddress = $"{patchServerAddress}/{"Launcher"}/{patcherFileName}";
 
                         SetUILabel(RalleRa.Resources.LangStr.TEXT_MESSAGE_41, patcherFileName);
@@ -735,7 +735,7 @@ namespace RalleRa
                                         LogFormat(Status.None, state, nextState, $"Version Local : {patcherData.GetVersion(nextState)} / Server : {patcherData.PatchInfo.CCNewversionInfo}");
                                     }
                                 }
-                                else if (patcherData.GameType >= GameType.GNV3)
+                                else if (patcherData.GameType >= GameType.TVNX)
                                 {
                                     nextState = PatchState.CheckRestorePoint;
                                     AddPatchProcess(new PatchProcess(nextState));
@@ -750,7 +750,7 @@ namespace RalleRa
                                 }
                             }
                         }
-                        else if (patcherData.GameType >= GameType.GNV3)
+                        else if (patcherData.GameType >= GameType.TVNX)
                         {
                             ErrorCode errorCode = ErrorCode.NotFindInstallGame;
                             LogError($"[MainWindowViewModel] Not Find Install Game | Code : {(int)errorCode}.{errorCode}");
@@ -1019,7 +1019,7 @@ namespace RalleRa
                             LogFormat(Status.Complete, state, nextState, $"Success");
                         }, (process, status) =>
                         {
-                            if (patcherData.GameType >= GameType.GNV3)
+                            if (patcherData.GameType >= GameType.TVNX)
                             {
                                 string repairFilename = process.RepairFileName;
                                 SetUILabel(RalleRa.Resources.LangStr.TEXT_MESSAGE_56, "", repairFilename);
@@ -3138,11 +3138,11 @@ namespace RalleRa
                 nextState = PatchState.PatchFailed;
 
                 ErrorCode errorCode = ErrorCode.PatchApplyFailed;
-                if (state > PatchState.StartPatch && state <= PatchState.RestorePointVersionSave)
+                if (state > PatchState.StartPatch && state <= PatchState.PatchApplyErrorRepair)
                     errorCode = ErrorCode.PatchApplyFailed;
-                else if (state > PatchState.RecoveryStartPatch && state <= PatchState.RecoveryCCPatchPass)
+                else if (state > PatchState.RecoveryStartPatch && state <= PatchState.RecoveryPatchApplyErrorRepair)
                     errorCode = ErrorCode.RecoveryPatchApplyFailed;
-                else if (state > PatchState.CCBackgroundDownloadFileSize && state <= PatchState.CCLauncherStart)
+                else if (state >= PatchState.CCDownloadFileSize && state <= PatchState.CCPatchApplyErrorRepair)
                     errorCode = ErrorCode.CCPatchApplyFailed;
 
 
@@ -3230,11 +3230,11 @@ namespace RalleRa
                 nextState = PatchState.PatchFailed;
 
                 ErrorCode errorCode = ErrorCode.PatchApplyErrorRepair;
-                if (state > PatchState.StartPatch && state <= PatchState.RestorePointVersionSave)
+                if (state > PatchState.StartPatch && state <= PatchState.PatchApplyErrorRepair)
                     errorCode = ErrorCode.PatchApplyErrorRepair;
-                else if (state > PatchState.RecoveryStartPatch && state <= PatchState.RecoveryCCPatchPass)
+                else if (state > PatchState.RecoveryStartPatch && state <= PatchState.RecoveryPatchApplyErrorRepair)
                     errorCode = ErrorCode.RecoveryPatchApplyErrorRepair;
-                else if (state > PatchState.CCBackgroundDownloadFileSize && state <= PatchState.CCLauncherStart)
+                else if (state >= PatchState.CCDownloadFileSize && state <= PatchState.CCPatchApplyErrorRepair)
                     errorCode = ErrorCode.CCPatchApplyErrorRepair;
 
                 LogError($"[Patch] [{(int)state}. {state}] [Error] {logUrl} Failed : File recovery : {error} -> [{(int)nextState}. {nextState}] / Time : {Stopwatch.Elapsed} | Code : {(int)errorCode}.{errorCode}");
