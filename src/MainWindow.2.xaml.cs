@@ -57,6 +57,29 @@ namespace RalleRa
             }
 
             SetWindow();
+
+            Task.Run(GetHardwareInfo);
+        }
+
+        private void ExitButton_Click(object sender, RoutedEventArgs eventArgs)
+        {
+            Close();
+        }
+
+        private void GameMenu_SelectionChanged(object sender, SelectionChangedEventArgs eventArgs)
+        {
+            if (GameMenu.SelectedItem is MenuItems menuItem)
+                SelectPage(menuItem.Index);
+        }
+
+        /// <summary>
+        /// Debug mode: shows the CRC of a chosen file.
+        /// </summary>
+        private void SelectFile_Click(object sender, RoutedEventArgs eventArgs)
+        {
+            var dialog = new Microsoft.Win32.OpenFileDialog();
+            if (dialog.ShowDialog(this) == true)
+                CRC_Text.Content = FileCheckHelper.CRCFileCheck(dialog.FileName);
         }
 
         /// <summary>

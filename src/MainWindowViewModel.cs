@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
@@ -70,6 +71,10 @@ namespace RalleRa
         /// </summary>
         public List<GameInfo> GameInfoList { get; } = new List<GameInfo>();
         /// <summary>
+        /// The main window's game menu: one entry a GameInfoList entry, with its page index.
+        /// </summary>
+        public ObservableCollection<MenuItems> GameMenuList { get; } = new ObservableCollection<MenuItems>();
+        /// <summary>
         /// Takes a LanguageType name ("KR") and makes that language the launcher's.
         /// </summary>
         public ICommand CultureCommand { get; }
@@ -119,6 +124,7 @@ namespace RalleRa
             }
 
             GameInfoList.Clear();
+            GameMenuList.Clear();
             bool isStartUpdate = LauncherSettingData.IsStartUpdate;
 
             // The NX product of LauncherConfig lives beside the launcher; it is listed even before
@@ -160,6 +166,7 @@ namespace RalleRa
             if (GameInfoList.Any(info => string.Equals(info.InstallLocation, gameInfo.InstallLocation, StringComparison.OrdinalIgnoreCase))) return;
 
             LogInfo($"[MainWindowViewModel] Game {gameInfo.GameType} / {gameInfo.Country} / {gameInfo.GameFileFullPath}");
+            GameMenuList.Add(new MenuItems(GameInfoList.Count, $"{EnumHelper.GetDescription(gameInfo.GameType)} ({gameInfo.Country})", string.Empty, 0));
             GameInfoList.Add(gameInfo);
         }
 

@@ -34,7 +34,7 @@ public class LauncherTests
     }
 
     [Fact]
-    public void WindowLoaded_ListsNXClientThenSearchedGames()
+    public void WindowLoaded_ListsNXClientThenSearchedGamesWithTheirMenu()
     {
         File.Copy(Path.Combine(AppContext.BaseDirectory, "ServerInfo.gfz"), MainWindowViewModel.LauncherDir + "\\ServerInfo.gfz", true);
         using var root = new TempDir();
@@ -57,6 +57,7 @@ public class LauncherTests
         Assert.Equal((GameType.Vision2, ServerCountryType.KR, bin), (searched.GameType, searched.Country, searched.GameBinPath));
         Assert.Equal(Path.Combine(bin, "SyvovoVision2.exe"), searched.GameFileFullPath);
         Assert.NotNull(viewModel.ServerInfoData);
+        Assert.Equal(new[] { (0, "SyvovoVision2NX (KR)"), (1, "SyvovoVision2 (KR)") }, viewModel.GameMenuList.Select(item => (item.Index, item.MenuName)));
     }
 
     [Fact]
