@@ -88,8 +88,9 @@ public static class ExecuteHelper
                 }
             }
 
-            // Only Passed and Failed outcomes are written to exec.dat.
-            if (result != RunExecuteProgramResultType.RunOk)
+            // OK and Passed outcomes are written to exec.dat; a failed entry stays unrecorded, so it
+            // runs again at the next start.
+            if (result != RunExecuteProgramResultType.RunFailed)
             {
                 SaveXML(result, path, actData);
             }

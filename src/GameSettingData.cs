@@ -77,15 +77,13 @@ namespace RalleRa
             data.GameLanguages[4] = new GameLanguage(5, EnumHelper.GetDescription<LanguageType>(LanguageType.VN));
             data.GameLanguages[5] = new GameLanguage(6, EnumHelper.GetDescription<LanguageType>(LanguageType.FR));
 
-            // SaveData below writes nothing and returns true, so the detected choice is not
-            // persisted by this call.
             if (isSaveData) SaveData(data, path);
             return data;
         }
 
         public static bool SaveData(GameSettingData data, string path)
         {
-            return true;
+            return XmlLoaderHelper.SaveData(path, data);
         }
 
         public LanguageType GetGameLanguageType() => EnumHelper.GetLanguageType(GetGameLanguage(SelectLanguageIndex));

@@ -438,7 +438,7 @@ namespace RalleRa
                         {
                             SetUILabel(RalleRa.Resources.LangStr.TEXT_MESSAGE_39);
 
-                            nextState = PatchState.NewLauncherCheck;
+                            nextState = PatchState.PatchInfoFileCheck;
                             patcherData.PatchInfo = patchInfo;
                             TotalDownloadCount = patcherData.GetVersionInfoCount(state);
                             AddPatchProcess(new PatchProcess(nextState));
@@ -462,10 +462,7 @@ namespace RalleRa
                         nextState = PatchState.NewLauncherCheck;
                         LogFormat(Status.Start, state, patchInfoFilePath);
 
-                        string patchInfoBackupFile = patcherData.PatchInfoBackupFile;
-                        if (FileExtension.FileExists(patchInfoBackupFile) == false)
-                            break;
-
+                        string patchInfoBackupFile = patcherData.LocalGameBinDir + @"\" + patcherData.PatchInfoBackupFile;
                         CCPatchInfo serverLocalPatchInfo = XmlLoaderHelper.LoadXML<CCPatchInfo>(patchInfoBackupFile, CryptographyHelper.SECRET_KEY, CryptographyHelper.AES_IV);
                         if (serverLocalPatchInfo != null)
                         {
@@ -480,7 +477,7 @@ namespace RalleRa
                                     CCVersionInfo serverLocalVersionInfo = serverLocalPatchInfo.CCVersionInfos[serverLocalPatchInfo.CCVersionInfos.Length - 1];
                                     serverPatchDataFileName = serverLocalVersionInfo.CCDataFileName;
 
-                                    localPatchDataName = patchInfo.GetPatchDataFileName(serverLocalVersionInfo.Version);
+                                    localPatchDataName = patchInfo.GetCCDataFileName(serverLocalVersionInfo.Version);
                                     if (string.IsNullOrEmpty(localPatchDataName) == false)
                                         isValidPatchInfo = serverPatchDataFileName.Equals(localPatchDataName);
                                 }
@@ -517,7 +514,7 @@ namespace RalleRa
                             }
                         }
 
-                        XmlLoaderHelper.SaveXML<CCPatchInfo>(patcherData.PatchInfoBackupFile, patcherData.PatchInfo, CryptographyHelper.SECRET_KEY, CryptographyHelper.AES_IV);
+                        XmlLoaderHelper.SaveXML<CCPatchInfo>(patchInfoBackupFile, patcherData.PatchInfo, CryptographyHelper.SECRET_KEY, CryptographyHelper.AES_IV);
                         patcherData.PatchInfo = patchInfo;
 
                         AddPatchProcess(new PatchProcess(nextState));
@@ -754,7 +751,7 @@ namespace RalleRa
                         {
                             ErrorCode errorCode = ErrorCode.NotFindInstallGame;
                             LogError($"[MainWindowViewModel] Not Find Install Game | Code : {(int)errorCode}.{errorCode}");
-                            NXPatchVersionInfo patchVersionInfo = NXPatchVersionInfo.Load($@"{LauncherConfig.BackupPath}\GolfzonVision2NX\{BasePath.ClientVersionFilePath}\PatchVersion.xml");
+                            NXPatchVersionInfo patchVersionInfo = NXPatchVersionInfo.Load(BasePath.BackupClientVersionPath(LauncherConfig.BackupPath));
                             if (patchVersionInfo == null)
                             {
                                 MessageBoxResult result = MessageBoxExtension.Error(RalleRa.Resources.LangStr.TEXT_MESSAGE_32, (int)errorCode, patcherData.VersionFile);
@@ -966,6 +963,7 @@ namespace RalleRa
                             process.WebFileSize = fileSize;
                             AddPatchProcess(process);
                             LogFormat(Status.Complete, state, nextState, $"{patchDataFile}");
+                            break;
                         }
 
                         SetUILabel(RalleRa.Resources.LangStr.TEXT_MESSAGE_49,
@@ -1141,7 +1139,7 @@ namespace RalleRa
                             {
                                 SetUILabel(RalleRa.Resources.LangStr.TEXT_MESSAGE_50);
 
-                                nextState = PatchState.RecoveryDownloadPatchFile;
+                                nextState = PatchState.RecoveryDownloadFileCRCCheck;
 
                                 PatchProcess process = new PatchProcess(nextState);
                                 process.VersionInfo = versionInfo;
@@ -1395,7 +1393,7 @@ namespace RalleRa
                             $"v{version} ({FileExtension.GetFileSize(fileSize)})");
 
                         bool fileSizeCheck = false;
-                        if (patchProcess.VersionInfo.FileSize > 0)
+                        if (patchProcess.VersionInfo?.FileSize > 0)
                             fileSizeCheck = true;
 
                         FileCheckHelper.CRCFileCheckWorker(downloadFilePath, fileCRC, () =>
@@ -1544,7 +1542,7 @@ namespace RalleRa
                             $"v{version} ({FileExtension.GetFileSize(fileSize)})");
 
                         bool fileSizeCheck = false;
-                        if (patchProcess.VersionInfo.FileSize > 0)
+                        if (patchProcess.VersionInfo?.FileSize > 0)
                             fileSizeCheck = true;
 
                         FileCheckHelper.CRCFileCheckWorker(downloadFilePath, fileCRC, () =>
@@ -1622,7 +1620,7 @@ namespace RalleRa
 
                         LogFormat(Status.Start, state, $"{patchDataFile} / CRC {fileCRC} / Size {fileSize}({FileExtension.GetFileSize(fileSize)})");
 
-                        patchProcess.NextState = PatchState.RecoveryPatchApply;
+                        patchProcess.NextState = PatchState.CCPatchApply;
 
                         CCVersionInfo versionInfo = patchProcess.CCVersionInfo;
 
@@ -1631,7 +1629,7 @@ namespace RalleRa
 
                         DownloadFileCRCCheck(patchProcess, downloadPath, patchDataFile, fileCRC, fileSize, version, () =>
                         {
-                            nextState = PatchState.RecoveryPatchApply;
+                            nextState = PatchState.CCPatchApply;
                             SetUILabel(RalleRa.Resources.LangStr.TEXT_MESSAGE_50);
 
                             PatchProcess process = new PatchProcess(nextState);
@@ -1725,7 +1723,7 @@ namespace RalleRa
                             int backupVersion = patcherData.PatchInfo.BackupVersion;
                             if (backupVersion > 0)
                             {
-                                NXPatchVersionInfo patchVersionInfo = NXPatchVersionInfo.Load($@"{LauncherConfig.BackupPath}\GolfzonVision2NX\{BasePath.ClientVersionFilePath}\PatchVersion.xml");
+                                NXPatchVersionInfo patchVersionInfo = NXPatchVersionInfo.Load(BasePath.BackupClientVersionPath(LauncherConfig.BackupPath));
                                 if (patchVersionInfo == null)
                                 {
                                     nextState = PatchState.RestorePointClientCopy;
@@ -1752,7 +1750,7 @@ namespace RalleRa
                         MainWindow.SetEnabledExitButton(false);
                         FileExtension.FileDelete(BasePath.BackupVersionPath(LauncherConfig.BackupPath));
                         System.Threading.Thread.Sleep(10);
-                        string backupClientPath = LauncherConfig.BackupPath + @"\GolfzonVision2NX";
+                        string backupClientPath = LauncherConfig.BackupPath + @"\" + BasePath.ClientRootFolderName;
                         if (DirectoryExtension.DirectoryExists(backupClientPath) == false)
                         {
                             nextState = PatchState.RestorePointClientCopy;
@@ -1831,7 +1829,7 @@ namespace RalleRa
                     {
                         MainWindow.SetEnabledExitButton(false);
 
-                        string backupClientPath = LauncherConfig.BackupPath + @"\\SyvovoVision2NX";
+                        string backupClientPath = LauncherConfig.BackupPath + @"\" + BasePath.ClientRootFolderName;
                         string gameRootPath = patcherData.LocalGameRootDir;
 
                         long totalDirectorySize = DirectoryExtension.DirectorySize(gameRootPath, true);
@@ -1959,7 +1957,7 @@ namespace RalleRa
                     {
                         MainWindow.SetEnabledExitButton(false);
 
-                        string backupClientPath = LauncherConfig.BackupPath + @"\\SyvovoVision2NX";
+                        string backupClientPath = LauncherConfig.BackupPath + @"\" + BasePath.ClientRootFolderName;
                         string gameRootPath = patcherData.LocalGameRootDir;
 
                         long totalDirectorySize = DirectoryExtension.DirectorySize(gameRootPath, true);
@@ -2063,7 +2061,7 @@ namespace RalleRa
                 case PatchState.RestoreBackupClientVerify:
                     {
                         MainWindow.SetEnabledExitButton(false);
-                        string backupClientPath = LauncherConfig.BackupPath + @"\GolfzonVision2NX";
+                        string backupClientPath = LauncherConfig.BackupPath + @"\" + BasePath.ClientRootFolderName;
                         string downloadPath = MainWindowViewModel.LauncherDir;
                         string versionPath = BasePath.BackupVersionPath(LauncherConfig.BackupPath);
                         string backupVersion = FileExtension.FileLoad(versionPath);
@@ -2075,13 +2073,14 @@ namespace RalleRa
                         {
                             MainWindow.SetEnabledExitButton(true);
 
-                            ErrorCode errorCode = ErrorCode.RestoreHashDataDownloadFailed;
+                            ErrorCode errorCode = ErrorCode.RestoreBackupClientVeryfyFailed;
                             nextState = PatchState.PatchFailed;
                             SetUILabel(RalleRa.Resources.LangStr.TEXT_MESSAGE_81,
                                 RalleRa.Resources.LangStr.TEXT_MESSAGE_87);
                             MessageBoxExtension.Error($"{RalleRa.Resources.LangStr.TEXT_MESSAGE_87} | Code : {(int)errorCode}");
                             AddPatchProcess(new PatchProcess(nextState));
                             LogFormat(Status.Failed, state, nextState, $"[HashVerify] {downloadFilePath} HashDatas.Count == 0", errorCode);
+                            break;
                         }
 
                         LogFormat(Status.Start, state, $"[HashVerify] {downloadFilePath}");
@@ -2127,7 +2126,7 @@ namespace RalleRa
 
                             Stopwatch.Stop();
 
-                            ErrorCode errorCode = ErrorCode.RestoreHashDataDownloadFailed;
+                            ErrorCode errorCode = ErrorCode.RestoreBackupClientVeryfyFailed;
                             SetUILabel(RalleRa.Resources.LangStr.TEXT_MESSAGE_81, RalleRa.Resources.LangStr.TEXT_MESSAGE_87);
 
                             MessageBoxResult result = MessageBoxExtension.Error(RalleRa.Resources.LangStr.TEXT_MESSAGE_87, (int)errorCode,
@@ -2212,7 +2211,7 @@ namespace RalleRa
                                 RalleRa.Resources.LangStr.TEXT_MESSAGE_90);
 
                             ErrorCode errorCode = ErrorCode.RestoreClashClientDeleteFailed;
-                            MessageBoxResult result = MessageBoxExtension.Error(RalleRa.Resources.LangStr.TEXT_MESSAGE_93, (int)errorCode,
+                            MessageBoxResult result = MessageBoxExtension.Error(RalleRa.Resources.LangStr.TEXT_MESSAGE_90, (int)errorCode,
                                 RalleRa.Resources.LangStr.TEXT_MESSAGE_94, msg, MessageBoxButton.OKCancel);
                             if (result == MessageBoxResult.OK)
                                 nextState = PatchState.RestoreDownloadHashData;
@@ -2231,7 +2230,7 @@ namespace RalleRa
 
                         string versionPath = BasePath.BackupVersionPath(LauncherConfig.BackupPath);
                         string backupVersion = FileExtension.FileLoad(versionPath);
-                        string backupClientPath = LauncherConfig.BackupPath + @"\\SyvovoVision2NX";
+                        string backupClientPath = LauncherConfig.BackupPath + @"\" + BasePath.ClientRootFolderName;
                         string gameRootPath = patcherData.LocalGameRootDir;
 
                         if (DirectoryExtension.DirectoryExists(gameRootPath) == true)
@@ -2276,6 +2275,7 @@ namespace RalleRa
 
                             SetUILabel(RalleRa.Resources.LangStr.TEXT_MESSAGE_81,
                                 RalleRa.Resources.LangStr.TEXT_MESSAGE_92);
+                            MainWindow.SetEnabledExitButton(true);
 
                             System.Threading.Thread.Sleep(2000);
                             nextState = PatchState.StartPatch;
@@ -2293,7 +2293,7 @@ namespace RalleRa
                             SetUILabel(RalleRa.Resources.LangStr.TEXT_MESSAGE_81,
                                 RalleRa.Resources.LangStr.TEXT_MESSAGE_93);
 
-                            ErrorCode errorCode = ErrorCode.CreateRestorePointCopyFailed;
+                            ErrorCode errorCode = ErrorCode.RestoreBackupClientCopyFailed;
                             MessageBoxResult result = MessageBoxExtension.Error(RalleRa.Resources.LangStr.TEXT_MESSAGE_93, (int)errorCode,
                                 RalleRa.Resources.LangStr.TEXT_MESSAGE_94, msg, MessageBoxButton.OKCancel);
                             if (result == MessageBoxResult.OK)
@@ -2695,6 +2695,7 @@ namespace RalleRa
                 if (fileSize == localFileSize)
                 {
                     LogInfo($"[Patch] [{(int)state}. {state}] [Complete] {patchDataFile}");
+                    FileExtension.FileRename(downloadTempFilePath, downloadFilePath);
                     onComplete?.Invoke();
                     return;
                 }
@@ -2987,7 +2988,7 @@ namespace RalleRa
             $"v{version} ({FileExtension.GetFileSize(fileSize)})");
 
             bool fileSizeCheck = false;
-            if (patchProcess.VersionInfo.FileSize > 0)
+            if (patchProcess.VersionInfo?.FileSize > 0)
                 fileSizeCheck = true;
 
             FileCheckHelper.CRCFileCheckWorker(downloadFilePath, fileCRC, () =>
@@ -3284,12 +3285,11 @@ namespace RalleRa
                 fileNamePath += fileSplit[i] + "_";
             }
 
-            int zeroLength = FileExtension.GetFileNameWithoutExtension(fileName).Length - version.ToString().Length;
-            string zeroValue = string.Empty;
+            string nextNumber = (version + nextIndex).ToString();
             if (patcherData.GameType != GameType.TVNX)
-                zeroValue = new string('0', zeroLength);
+                nextNumber = nextNumber.PadLeft(FileExtension.GetFileNameWithoutExtension(fileName).Length, '0');
 
-            return fileNamePath + zeroValue + (version + nextIndex) + FileExtension.GetExtension(fileName);
+            return fileNamePath + nextNumber + FileExtension.GetExtension(fileName);
         }
 
         private bool IsDriveSize(string source, string deleteFolder = "")

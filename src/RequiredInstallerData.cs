@@ -43,12 +43,9 @@ namespace RalleRa
 
             return data;
         }
-        /// <summary>
-        /// Writes nothing and always reports success.
-        /// </summary>
         public static bool SaveData(RequiredInstallerData data, string path)
         {
-            return true;
+            return XmlLoaderHelper.SaveData(path, data);
         }
     }
 }

@@ -79,23 +79,46 @@ public class HelperTests
     }
 
     [Fact]
-    public void ExecuteHelper_RunsEntryOncePerVersion()
+    public void ExecuteHelper_RecordsOkAndPassedRunsOncePerVersionAndRetriesFailedOnes()
     {
         using var dir = new TempDir();
-        var script = dir.Path + "\\setup.sh";
-        File.WriteAllText(script, "#!/bin/sh\necho run >> count.txt\nexit 3\n");
-        File.SetUnixFileMode(script, (UnixFileMode)0x1ED);
-        void WriteList(string version) => File.WriteAllText(dir.Path + "\\exec.lst",
-            $"<?xml version=\"1.0\"?>\n<Setup><Exec FileName=\"setup.sh\" Version=\"{version}\" PassCode=\"3\" /></Setup>\n");
+        foreach (var (name, exitCode) in new[] { ("ok", 0), ("pass", 3), ("fail", 1) })
+        {
+            var script = dir.Path + $"\\{name}.sh";
+            File.WriteAllText(script, $"#!/bin/sh\necho run >> {name}.txt\nexit {exitCode}\n");
+            File.SetUnixFileMode(script, (UnixFileMode)0x1ED);
+        }
+        int Runs(string name) => File.Exists(dir.File(name + ".txt")) ? File.ReadAllLines(dir.File(name + ".txt")).Length : 0;
+        void WriteList(string okVersion) => File.WriteAllText(dir.Path + "\\exec.lst",
+            $"<?xml version=\"1.0\"?>\n<Ok><Exec FileName=\"ok.sh\" Version=\"{okVersion}\" /></Ok>\n" +
+            "<Pass><Exec FileName=\"pass.sh\" Version=\"1.0\" PassCode=\"3\" /></Pass>\n<Fail><Exec FileName=\"fail.sh\" Version=\"1.0\" /></Fail>\n");
 
         WriteList("1.0");
         ExecuteHelper.Start(dir.Path);
         ExecuteHelper.Start(dir.Path);
-        Assert.Single(File.ReadAllLines(dir.File("count.txt")));
-        Assert.False(ExecuteHelper.IsRunExec(dir.Path));
+        Assert.Equal((1, 1, 2), (Runs("ok"), Runs("pass"), Runs("fail")));
 
         WriteList("1.1");
         ExecuteHelper.Start(dir.Path);
-        Assert.Equal(2, File.ReadAllLines(dir.File("count.txt")).Length);
+        Assert.Equal((2, 1, 3), (Runs("ok"), Runs("pass"), Runs("fail")));
+    }
+
+    [Fact]
+    public void SettingsData_SaveKeepsTheChoices()
+    {
+        using var dir = new TempDir();
+        var gamePath = dir.File("GameSetting.dat");
+        var game = GameSettingData.LoadData(gamePath, GameType.TVNX);
+        game.SelectLanguageIndex = 4;
+        Assert.True(GameSettingData.SaveData(game, gamePath));
+        Assert.Equal(4, GameSettingData.LoadData(gamePath, GameType.TVNX).SelectLanguageIndex);
+        Assert.Equal(LanguageType.CN, GameSettingData.LoadData(gamePath, GameType.TVNX).GetGameLanguageType());
+
+        var installerPath = dir.File("RequiredInstaller.dat");
+        var installer = RequiredInstallerData.LoadData(installerPath);
+        Assert.False(installer.IsInstall);
+        installer.IsInstall = true;
+        Assert.True(RequiredInstallerData.SaveData(installer, installerPath));
+        Assert.True(RequiredInstallerData.LoadData(installerPath).IsInstall);
     }
 }
