@@ -53,7 +53,7 @@ namespace RalleRa
             string newLauncherName = Properties.Settings.Default.NewLauncherName;
             string newLauncherPath = LauncherDir + "\\" + newLauncherName;
             if (!string.IsNullOrEmpty(newLauncherName) && !string.Equals(newLauncherPath, launcherPath, StringComparison.OrdinalIgnoreCase)
-                && newLauncherPath.FileExists() && !Retry(() => newLauncherPath.FileDelete()))
+                && !Retry(() => newLauncherPath.FileDelete()))
             {
                 LogController.Error($"[CheckNewLauncherFile] {newLauncherPath} | Code : {ErrorCode.DeleteFileFailed.ToInt()}.{ErrorCode.DeleteFileFailed}");
             }

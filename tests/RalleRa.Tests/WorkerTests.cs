@@ -7,9 +7,20 @@ public class WorkerTests
         var done = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
         worker.OnCompleted += (s, count) => done.TrySetResult("completed " + count);
         worker.OnFailed += (s, msg) => done.TrySetResult("failed " + msg);
-        worker.OnProgress += (s, p) => { lock (progress ?? new()) progress?.Add(p); };
+        worker.OnProgress += (s, p) => { if (progress != null) lock (progress) progress.Add(p); };
         worker.Start();
         return done.Task.WaitAsync(TimeSpan.FromSeconds(30));
+    }
+
+    // Progress events are raised on the thread pool and may arrive after completion.
+    private static async Task<bool> Reported(List<ProgressChanged> progress, Func<ProgressChanged, bool> match)
+    {
+        for (int i = 0; i < 50; i++)
+        {
+            lock (progress) if (progress.Any(match)) return true;
+            await Task.Delay(100);
+        }
+        return false;
     }
 
     [Fact]
@@ -28,8 +39,7 @@ public class WorkerTests
         Assert.Equal("completed 50000", result);
         Assert.Equal(data, File.ReadAllBytes(path));
         Assert.Contains("/patch.gfz bytes=20000-", server.Requests);
-        await Task.Delay(200);
-        lock (progress) Assert.Contains(progress, p => p.BytesReceived == 50000 && p.TotalBytesToReceive == 50000);
+        Assert.True(await Reported(progress, p => p.BytesReceived == 50000 && p.TotalBytesToReceive == 50000));
     }
 
     [Fact]
@@ -61,8 +71,7 @@ public class WorkerTests
 
         Assert.Equal("completed 3", copied);
         Assert.Equal("c", File.ReadAllText(Path.Combine(target, "sub", "deeper", "c.txt")));
-        await Task.Delay(200);
-        lock (progress) Assert.Contains(progress, p => p.BytesReceived == 3 && p.TotalBytesToReceive == 3);
+        Assert.True(await Reported(progress, p => p.BytesReceived == 3 && p.TotalBytesToReceive == 3));
 
         var deleted = await Run(new FolderDeleteWorkController(target));
 
