@@ -23,7 +23,7 @@ namespace RalleRa
             return Error(ErrorText(text, errorCode, sub, detail), button);
         }
 
-        public static string ErrorText(string text, int errorCode, string sub = "", string detail = "")
+        private static string ErrorText(string text, int errorCode, string sub = "", string detail = "")
         {
             string message = $"{text} | Code : {errorCode}";
             if (!string.IsNullOrEmpty(sub)) message += $"\n - {sub}";

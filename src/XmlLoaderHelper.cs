@@ -11,72 +11,43 @@ namespace RalleRa
     /// </summary>
     public static class XmlLoaderHelper
     {
-        public static T LoadXML<T>(string path)
-        {
-            try
-            {
-                if (!path.FileExists()) return default(T);
-                return Deserialize<T>(File.ReadAllBytes(path));
-            }
-            catch (Exception)
-            {
-                return default(T);
-            }
-        }
+        public static T LoadXML<T>(string path) => path.FileExists() ? Load<T>(() => File.ReadAllBytes(path)) : default(T);
 
-        public static T LoadXML<T>(string path, string key, string iv)
-        {
-            try
-            {
-                if (!path.FileExists()) return default(T);
-                return Deserialize<T>(CryptographyHelper.Decrypt(File.ReadAllBytes(path), key, iv));
-            }
-            catch (Exception)
-            {
-                return default(T);
-            }
-        }
+        public static T LoadXML<T>(string path, string key, string iv) => path.FileExists() ? Load<T>(() => CryptographyHelper.Decrypt(File.ReadAllBytes(path), key, iv)) : default(T);
 
         /// <summary>
         /// byteData is the encrypted XML as Base64 text.
         /// </summary>
-        public static T LoadByteData<T>(string byteData, string key, string iv)
-        {
-            try
-            {
-                return Deserialize<T>(CryptographyHelper.Decrypt(Convert.FromBase64String(byteData), key, iv));
-            }
-            catch (Exception)
-            {
-                return default(T);
-            }
-        }
+        public static T LoadByteData<T>(string byteData, string key, string iv) => Load<T>(() => CryptographyHelper.Decrypt(Convert.FromBase64String(byteData), key, iv));
 
         public static bool SaveXML<T>(string path, T data, string key, string iv) => SaveData(path, data, key, iv);
 
-        public static bool SaveData<T>(string path, T data)
-        {
-            try
-            {
-                File.WriteAllBytes(path, Serialize(data));
-                return true;
-            }
-            catch (Exception)
-            {
-                return false;
-            }
-        }
+        public static bool SaveData<T>(string path, T data) => Save(path, () => Serialize(data));
 
         /// <summary>
         /// Saves beside path with its extension changed to extension.
         /// </summary>
         public static bool SaveData<T>(string path, string extension, T data) => SaveData(Path.ChangeExtension(path, extension), data);
 
-        public static bool SaveData<T>(string path, T data, string key, string iv)
+        public static bool SaveData<T>(string path, T data, string key, string iv) => Save(path, () => CryptographyHelper.Encrypt(Serialize(data), key, iv));
+
+        private static T Load<T>(Func<byte[]> read)
         {
             try
             {
-                File.WriteAllBytes(path, CryptographyHelper.Encrypt(Serialize(data), key, iv));
+                return Deserialize<T>(read());
+            }
+            catch (Exception)
+            {
+                return default(T);
+            }
+        }
+
+        private static bool Save(string path, Func<byte[]> write)
+        {
+            try
+            {
+                File.WriteAllBytes(path, write());
                 return true;
             }
             catch (Exception)
