@@ -60,9 +60,6 @@ namespace RalleRa
             return false;
         }
 
-        private MainWindow MainWindow { get; }
-        private System.Windows.Forms.NotifyIcon NotifyIcon { get; }
-
         public LauncherSettingData LauncherSettingData { get; }
         public ServerInfoData ServerInfoData { get; private set; }
         /// <summary>
@@ -81,8 +78,6 @@ namespace RalleRa
 
         public MainWindowViewModel(MainWindow window, System.Windows.Forms.NotifyIcon notifyIcon)
         {
-            MainWindow = window;
-            NotifyIcon = notifyIcon;
             LauncherSettingData = LauncherSettingData.LoadData(LaunchSettingDataPath);
             CultureCommand = new DelegateCommand(SetCulture);
             ApplyCulture(LauncherSettingData.SelectLanguage);

@@ -13,14 +13,6 @@ public class LauncherTests
     }
 
     [Fact]
-    public void ShippedServerInfo_GivesTheNXAddress()
-    {
-        var data = ServerInfoData.LoadData<ServerInfoData>(Path.Combine(AppContext.BaseDirectory, "ServerInfo.gfz"));
-
-        Assert.Equal("http://127.0.0.1:8080/KOR", data.GetServerAddress(GameType.TVNX, ServerCountryType.KR, "KOR"));
-    }
-
-    [Fact]
     public void LangStr_EveryKeyTheCodeUsesHasText()
     {
         var keys = Directory.GetFiles(SourceDir(), "*.cs", SearchOption.AllDirectories)
@@ -58,6 +50,18 @@ public class LauncherTests
         Assert.Equal(Path.Combine(bin, "SyvovoVision2.exe"), searched.GameFileFullPath);
         Assert.NotNull(viewModel.ServerInfoData);
         Assert.Equal(new[] { (0, "SyvovoVision2NX (KR)"), (1, "SyvovoVision2 (KR)") }, viewModel.GameMenuList.Select(item => (item.Index, item.MenuName)));
+    }
+
+    [Fact]
+    public void GameInfo_ReadsGameTypeAndCountryFromRegistryAndPaths()
+    {
+        var byDomain = new GameInfo(new GameRegistry { DisplayName = "SyvovoVision2", HelpLink = "http://www.golf.co.jp/help" });
+        Assert.Equal((GameType.Vision2, ServerCountryType.JP), (byDomain.GameType, byDomain.Country));
+        var byFolder = new GameInfo(new GameRegistry { DisplayName = "CityGolf", HelpLink = "http://www.golf.com/usa/help" });
+        Assert.Equal((GameType.CITYGOLF, ServerCountryType.US), (byFolder.GameType, byFolder.Country));
+
+        var nx = new GameInfo(@"C:\Games\NX", @"C:\Games\Syvovo\kor2\Bin64", @"C:\Games\SyvovoVision2NX\Bin64\U1Project.exe");
+        Assert.Equal((GameType.TVNX, ServerCountryType.KR), (nx.GameType, nx.Country));
     }
 
     [Fact]

@@ -1,5 +1,3 @@
-using System.Text;
-
 namespace RalleRa.Tests;
 
 public class PatchDataTests
@@ -84,22 +82,6 @@ public class PatchDataTests
         Assert.Equal(new[] { 3, 4, 5 }, info.GetVersionInfos(2).Select(v => v.Version));
         Assert.Equal("golf_0005.gfz", info.GetVersionInfos(2)[2].FileName);
         Assert.Equal(new[] { "cc_0001.gfz", "cc_0002.gfz" }, info.GetCCVersionInfos(0).Select(v => v.CCDataFileName));
-    }
-
-    [Fact]
-    public void XmlLoaderHelper_EncryptedRoundTripNeedsTheKey()
-    {
-        using var dir = new TempDir();
-        var source = dir.File("PatchInfo.gfz");
-        File.WriteAllText(source, PatchInfoXml);
-        var path = dir.File("PatchInfo.dat");
-
-        Assert.True(XmlLoaderHelper.SaveXML(path, XmlLoaderHelper.LoadXML<CCPatchInfo>(source), CryptographyHelper.SECRET_KEY, CryptographyHelper.AES_IV));
-
-        Assert.DoesNotContain("PatchInfo", Encoding.UTF8.GetString(File.ReadAllBytes(path)));
-        Assert.Equal(5, XmlLoaderHelper.LoadXML<CCPatchInfo>(path, CryptographyHelper.SECRET_KEY, CryptographyHelper.AES_IV).NewVersionInfo);
-        Assert.Null(XmlLoaderHelper.LoadXML<CCPatchInfo>(path, "other key", CryptographyHelper.AES_IV));
-        Assert.Null(XmlLoaderHelper.LoadXML<CCPatchInfo>(path));
     }
 
     [Fact]

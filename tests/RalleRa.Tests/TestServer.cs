@@ -68,5 +68,11 @@ public sealed class TempDir : IDisposable
 {
     public string Path { get; } = Directory.CreateTempSubdirectory("ralle").FullName;
     public string File(string name) => System.IO.Path.Combine(Path, name);
-    public void Dispose() { try { Directory.Delete(Path, true); } catch { } }
+    public void Dispose()
+    {
+        try { Directory.Delete(Path, true); } catch { }
+        // The program joins paths with "\\", which on Linux names files beside the folder.
+        foreach (var file in Directory.GetFiles(System.IO.Path.GetDirectoryName(Path)!).Where(file => file.StartsWith(Path + "\\")))
+            System.IO.File.Delete(file);
+    }
 }
