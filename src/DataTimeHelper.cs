@@ -1,14 +1,14 @@
 using System;
 using System.IO;
-using System.Reflection;
 
 namespace RalleRa
 {
     public static class DataTimeHelper
     {
         /// <summary>
-        /// When this launcher was built: the last write time of its own assembly file.
+        /// When this launcher was built: the last write time of its own exe (a single file, so the
+        /// assembly has no file of its own).
         /// </summary>
-        public static DateTime BuildDateTime => File.GetLastWriteTime(Assembly.GetExecutingAssembly().Location);
+        public static DateTime BuildDateTime => File.GetLastWriteTime(MainWindowViewModel.ProcessExePath);
     }
 }

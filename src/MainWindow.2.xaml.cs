@@ -202,7 +202,7 @@ namespace RalleRa
                 LogController.Show($"Board Manufacturer - {PerformanceCounterController.GetBoardManufacturer()} / ID - {PerformanceCounterController.GetBoardID()} / Type - {PerformanceCounterController.GetBoardType()}");
                 LogController.Show("Physical Memory Size - " + PerformanceCounterController.GetPhysicalMemory());
 
-                LogController.Show($"Mac Address - {PerformanceCounterController.GetMacAddress()}");
+                LogController.Show($"Mac Address - {string.Join(" / ", PerformanceCounterController.GetMacAddress())}");
                 LogController.Show("Net Card MAC Address - " + PerformanceCounterController.GetNetCardMACAddress());
 
                 var networkAdapters = PerformanceCounterController.GetNetworkAdapter();

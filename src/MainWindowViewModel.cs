@@ -143,7 +143,7 @@ namespace RalleRa
             {
                 foreach (var binName in new[] { "Bin64", "Bin32" })
                 {
-                    foreach (var binPath in Directory.GetDirectories(LauncherSettingData.GameRoot, binName, SearchOption.AllDirectories))
+                    foreach (var binPath in Directory.GetDirectories(LauncherSettingData.GameRoot, binName, new EnumerationOptions { RecurseSubdirectories = true }))
                     {
                         string exePath = Directory.GetFiles(binPath, "*.exe").FirstOrDefault(file => EnumHelper.GetGameType(file) != GameType.None);
                         if (exePath != null) AddGameInfo(new GameInfo(Path.GetDirectoryName(binPath), binPath, exePath, isStartUpdate));

@@ -266,6 +266,8 @@ namespace RalleRa
 
         public void Close()
         {
+            // A page that was never shown has not loaded its settings or patch data.
+            if (PatcherData == null) return;
             RalleRa.GameSettingData.SaveData(GameSettingData, LocalGameSettingDataPath);
             FileExtension.FileDelete(PatcherData.LocalPatchInfoFilePath);
             System.Threading.Thread.Sleep(10);
@@ -2473,6 +2475,7 @@ namespace RalleRa
                         LogInfo($"[Patch] [{(int)state}. {state}] Start");
                         SetUILabel(RalleRa.Resources.LangStr.TEXT_MESSAGE_61);
                         LauncherStart();
+                        Page?.CheckPatchFile();
                         break;
                     }
                 case PatchState.LauncherShutdown:
