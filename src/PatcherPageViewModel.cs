@@ -184,6 +184,7 @@ namespace RalleRa
         private void StartPatch(object obj)
         {
             LogInfo($"{nameof(StartPatch)} PatchState.StartPatch");
+            Page?.LauncherStart(false);
             PatchState state = PatchState.StartPatch;
             AddPatchProcess(new PatchProcess(state));
         }
