@@ -142,9 +142,10 @@ namespace RalleRa
 
             try
             {
-                ProcessStartInfo? proc = new ProcessStartInfo()
+                // The full path and the launch arguments let the elevated copy start from any
+                // working directory with the same arguments.
+                ProcessStartInfo? proc = new ProcessStartInfo(MainWindowViewModel.ProcessExePath, LauncherArgs ?? Array.Empty<string>())
                 {
-                    FileName = Process.GetCurrentProcess().ProcessName,
                     UseShellExecute = true,
                     Verb = "runas"
                 };
@@ -280,12 +281,6 @@ namespace RalleRa
                                                  System.Windows.Application.Current.Shutdown();
                                              });
 
-                this.NotifyIcon.ContextMenuStrip.Items.Add(text: "Exit",
-                                             image: System.Drawing.Image.FromFile(iconPath),
-                                             onClick: (sender, eventArgs) =>
-                                             {
-                                                 System.Windows.Application.Current.Shutdown();
-                                             });
             }
             catch (Exception ex)
             {

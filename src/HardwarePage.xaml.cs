@@ -54,10 +54,11 @@ namespace RalleRa
                 // Only the first video controller (index 0) is reported here.
                 LogController.Show("Video PNPDeviceID - " + PerformanceCounterController.GetVideoPNPID(0));
 
-                // Drives are not checked with IsReady, so an empty removable drive can throw when
-                // DriveFormat or TotalSize is read.
+                // A drive that is not ready, such as an empty card reader, throws when DriveFormat
+                // or TotalSize is read, so it is skipped.
                 foreach (DriveInfo drive in DriveInfo.GetDrives())
                 {
+                    if (drive.IsReady == false) continue;
                     LogController.Show($"HDDDrive - {drive.Name} / {PerformanceCounterController.GetDiskVolumeSerialNumber(drive.Name)} / {drive.DriveFormat}");
                     // TotalSize is logged as a raw byte count while free space goes through
                     // FormatBytes, so the two figures use different units.

@@ -84,7 +84,7 @@ namespace RalleRa
 
         /// <summary>
         /// Each patcher page gets the same closing args before the view model closes, so a page can
-        /// set Cancel.
+        /// set Cancel; a cancelled close leaves the view model open.
         /// </summary>
         private void Window_Closing(object sender, CancelEventArgs eventArgs)
         {
@@ -96,7 +96,8 @@ namespace RalleRa
                 }
             }
 
-            this.MainWindowViewModel.WindowClosing();
+            if (eventArgs.Cancel == false)
+                this.MainWindowViewModel.WindowClosing();
         }
 
         public void RestartLauncher(string path)

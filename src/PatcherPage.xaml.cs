@@ -23,9 +23,6 @@ namespace RalleRa
 
             this.Loaded += Page_Loaded;
             this.Unloaded += Page_Close;
-            // Page_Close can run more than once, once on Unloaded and again when a context menu
-            // closes, so the view model's Close should tolerate repeated calls.
-            this.ContextMenuClosing += Page_Close;
 
             // 초기 화면 시작 버튼은 지운다.
             ShowUIStartButton(false);
