@@ -100,7 +100,7 @@ namespace RalleRa
                 case RTPatchCallbackIDs.EXP_PATCH_PROGRESS:
                     // The first pointer-sized slot holds two 32-bit halves, high for the per-file
                     // part and low for the overall part.
-                    long packedProgress = IntPtrToArray(param)[0];
+                    long packedProgress = (long)System.Runtime.InteropServices.Marshal.ReadIntPtr(param);
                     progressTotal = (packedProgress >> 32) & 0xFFFFFFFF;
                     progressCurrent = packedProgress & 0xffffffff;
                     // Each half is scaled so 32768 means 100; for example 16384 gives (100 *
@@ -137,14 +137,14 @@ namespace RalleRa
                     OnState?.Invoke(RTPatchState.Finish, patchCallbackIds, FileName, 0, 0);
                     break;
                 case RTPatchCallbackIDs.EXP_PATCH_INFO:
-                    OnState?.Invoke(RTPatchState.Info, patchCallbackIds, FileName, 0, 0);
+                    OnState?.Invoke(RTPatchState.Info, patchCallbackIds, msg, 0, 0);
                     break;
                 case RTPatchCallbackIDs.EXP_PATCH_COMMENT:
                     FileName = System.Runtime.InteropServices.Marshal.PtrToStringUni(param);
                     OnState?.Invoke(RTPatchState.Info, patchCallbackIds, FileName, 0, 0);
                     break;
                 case RTPatchCallbackIDs.EXP_PATCH_COPYRIGHT:
-                    OnState?.Invoke(RTPatchState.Info, patchCallbackIds, FileName, 0, 0);
+                    OnState?.Invoke(RTPatchState.Info, patchCallbackIds, msg, 0, 0);
                     break;
                 case RTPatchCallbackIDs.EXP_PATCH_INVALID_PATCH_FILE:
                     OnState?.Invoke(RTPatchState.Error, patchCallbackIds, FileName, 0, 0);
@@ -193,23 +193,21 @@ namespace RalleRa
         }
 
         /// <summary>
-        /// Returns null when ptr is zero or reading fails, so callers that index the result get a
-        /// NullReferenceException on those inputs.
+        /// Always returns count entries; those the engine did not pass, or that fail to read,
+        /// stay null.
         /// </summary>
         public static string[] IntPtrToStringArray(IntPtr ptr, int count = 2)
         {
-            string[] result = null;
+            string[] result = new string[count];
 
             if (ptr != IntPtr.Zero)
             {
                 try
                 {
-                    // The array ends at its first null entry; if it holds fewer than count entries
-                    // the index throws and the catch returns null.
+                    // The array ends at its first null entry, which may come before count entries.
                     IntPtr[] pointArray = IntPtrToArray(ptr);
 
-                    result = new string[count];
-                    for (int i = 0; i < count; i++)
+                    for (int i = 0; i < count && i < pointArray.Length; i++)
                     {
                         IntPtr pointstr = pointArray[i];
                         result[i] = System.Runtime.InteropServices.Marshal.PtrToStringUni(pointArray[i]);

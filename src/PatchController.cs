@@ -16,6 +16,10 @@ public class PatchController
     private Action<string, int>? OnProgress { get; set; }
     private Action<LogState, int, string>? OnLog { get; set; }
 
+    // One empty ANSI string answers every event; the engine reads it after the callback returns,
+    // so it is allocated once and kept for the life of the process.
+    private static readonly nint EmptyAnsiAnswer = Marshal.StringToCoTaskMemAnsi("");
+
     /// <summary>
     /// Callbacks are stored on the instance, so a second call on the same instance replaces them
     /// for any apply still running.
@@ -63,7 +67,7 @@ public class PatchController
     {
         var id = (int)uid;
 
-        var retErr = Marshal.StringToCoTaskMemAnsi("");
+        var retErr = EmptyAnsiAnswer;
         bool toggleRetZero = false;
 
         // param is read as an ANSI string for every event; for the percent and file-count events

@@ -560,7 +560,8 @@ namespace RalleRa
 
                         if (patcherData.GameType >= GameType.TVNX)
                         {
-                            Version otherVersion = new Version(patcherFileTime);
+                            // A short time string is no version; it is left null and the length check below decides.
+                            Version.TryParse(patcherFileTime, out Version otherVersion);
                             Version thisVersion = Assembly.GetExecutingAssembly().GetName().Version;
                             
                             if (patcherFileTime.Length <= 12)
@@ -1205,7 +1206,7 @@ namespace RalleRa
                 case PatchState.RecoveryDownloadPatchFile:
                     {
                         #region
-                        string patchServerAddress = patcherData.PatchServerAddress;
+                        string patchServerAddress = patcherData.RecoveryPatchServerAddress;
                         string downloadPath = patcherData.LocalGameBinDir;
 
                         string patchDataFile = patchProcess.VersionInfo.FileName;

@@ -184,7 +184,7 @@ namespace RalleRa
                     break;
                 case "ept0027":
                     message = "Overflow File Write Failure";
-                    solved = "PATCH was unable to read from the overflow table it created to hold data that did not fit in its internal tables.This was probably caused by some sort of DOS error or a corrupted disk or there was insufficient room on the disk for the file.";
+                    solved = "PATCH was unable to write to the overflow table it created to hold data that did not fit in its internal tables.This was probably caused by some sort of DOS error or a corrupted disk or there was insufficient room on the disk for the file.";
                     break;
                 case "ept0028":
                     message = "Overflow File Read Failure";

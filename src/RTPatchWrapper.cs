@@ -86,9 +86,7 @@ namespace RalleRa
                 case RTPatchErrorCodes.EXAPATCH_SEEK_FAILED: message = "Seek operation failed"; break;
                 case RTPatchErrorCodes.EXAPATCH_OPEN_FAILED: message = "Open operation failed"; break;
                 case RTPatchErrorCodes.EXAPATCH_INVALID_PARAMETER: message = "Invalid parameter"; break;
-                // The text is shown exactly as written here, so any change to this string changes
-                // what the user sees.
-                case RTPatchErrorCodes.EXAPATCH_INTERNAL_ERROR: message = "Internal erro"; break;
+                case RTPatchErrorCodes.EXAPATCH_INTERNAL_ERROR: message = "Internal error"; break;
                 case RTPatchErrorCodes.EXAPATCH_SET_ATTRIB_FAILED: message = "Set attribute operation failed"; break;
                 case RTPatchErrorCodes.EXAPATCH_GET_ATTRIB_FAILED: message = "Get attribute operation failed"; break;
                 case RTPatchErrorCodes.EXAPATCH_INVALID_HANDLE: message = "Invalid handle"; break;

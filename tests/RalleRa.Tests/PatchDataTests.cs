@@ -1,3 +1,6 @@
+using System.Reflection;
+using System.Runtime.InteropServices;
+
 namespace RalleRa.Tests;
 
 public class PatchDataTests
@@ -16,6 +19,36 @@ public class PatchDataTests
 
         FileCheckHelper.CRCFileCheck(path, "cbf43927", () => result = "ok", msg => result = "failed " + msg);
         Assert.StartsWith("failed cbf43927 != cbf43926", result);
+    }
+
+    [Fact]
+    public void Patch64Controller_ReadsZeroProgressAndShortStringLists()
+    {
+        // A warning list holding one string where two are read.
+        var text = Marshal.StringToHGlobalUni("warning");
+        var list = Marshal.AllocHGlobal(IntPtr.Size * 2);
+        Marshal.WriteIntPtr(list, 0, text);
+        Marshal.WriteIntPtr(list, IntPtr.Size, IntPtr.Zero);
+        Assert.Equal(new[] { "warning", null }, Patch64Controller.IntPtrToStringArray(list, 2));
+
+        // Progress at a file's start is a zero value, then half of the file and all of the patch.
+        var controller = new Patch64Controller();
+        var reported = new List<(long, long)>();
+        typeof(Patch64Controller).GetProperty("OnState", BindingFlags.NonPublic | BindingFlags.Instance)!
+            .SetValue(controller, (Action<RTPatchState, RTPatchCallbackIDs, string, long, long>)((state, id, msg, global, local) => reported.Add((global, local))));
+        var feedback = typeof(Patch64Controller).GetMethod("PatchFeedback", BindingFlags.NonPublic | BindingFlags.Instance, new[] { typeof(uint), typeof(IntPtr) })!;
+        var progress = Marshal.AllocHGlobal(IntPtr.Size * 2);
+        Marshal.WriteIntPtr(progress, IntPtr.Size, IntPtr.Zero);
+        foreach (long packed in new[] { 0L, (16384L << 32) | 32768L })
+        {
+            Marshal.WriteIntPtr(progress, 0, (IntPtr)packed);
+            feedback.Invoke(controller, new object[] { (uint)RTPatchCallbackIDs.EXP_PATCH_PROGRESS, progress });
+        }
+        Assert.Equal(new[] { (100L, 50L) }, reported);
+
+        Marshal.FreeHGlobal(text);
+        Marshal.FreeHGlobal(list);
+        Marshal.FreeHGlobal(progress);
     }
 
     [Fact]
