@@ -46,7 +46,7 @@ public static class ExecuteHelper
         }
 
         var dataList = LoadExecData(path);
-        var execLst = LoadExecLst(path);
+        var execLst = LoadExecLst(path, onFailed);
         foreach (var actData in execLst)
         {
             var data = GetExecData(actData.Name, dataList);
@@ -66,7 +66,7 @@ public static class ExecuteHelper
             }
 
             // TimeOut is in milliseconds and defaults to 600000 (10 minutes). RunProcess returns
-            // -1 on a missing file or a timeout.
+            // -1 on a missing file, a failed start or a timeout.
             var exitCode = RunProcess(path + "\\" + actData.FileName, actData.Command, path, actData.TimeOut, true, onFailed);
             RunExecuteProgramResultType result = RunExecuteProgramResultType.RunFailed;
             // ExitCode defaults to 0 when the attribute is absent.
@@ -127,7 +127,7 @@ public static class ExecuteHelper
 
     /// <summary>
     /// Blocks the caller until the process exits or timeOut milliseconds pass. On timeout the
-    /// process is killed and -1 is returned.
+    /// process is killed and -1 is returned; a failed start also returns -1.
     /// </summary>
     public static int RunProcess(string fileName, string commandLine, string workingDirectory, int timeOut, bool hideConsole, Action<string> onFailed = null)
     {
@@ -147,7 +147,7 @@ public static class ExecuteHelper
         var exitCode = 0;
         try
         {
-            var process = Process.Start(new ProcessStartInfo
+            using var process = Process.Start(new ProcessStartInfo
             {
                 FileName = fileName,
                 Arguments = commandLine,
@@ -170,6 +170,7 @@ public static class ExecuteHelper
         catch (Exception ex)
         {
             var msg = "[Exception] [RunProcess] : " + ex.Message;
+            exitCode = -1;
 
             if (onFailed != null)
             {
@@ -239,7 +240,8 @@ public static class ExecuteHelper
             }
 
             // exec.lst may hold several top-level elements. They are wrapped in a single <root>
-            // after the XML declaration so the text parses as one document, e.g.
+            // after the XML declaration (or from the start without one) so the text parses as one
+            // document, e.g.
             // "<?xml?><A><Exec/></A><B><Exec/></B>" becomes
             // "<?xml?><root><A>…</A><B>…</B></root>".
             var tempDocs = string.Empty;
@@ -264,6 +266,11 @@ public static class ExecuteHelper
                     }
                 }
 
+                if (!tempDocs.Contains("<root>"))
+                {
+                    tempDocs = "<root>" + tempDocs;
+                }
+
                 tempDocs += "</root>";
             }
             else
@@ -285,8 +292,8 @@ public static class ExecuteHelper
                 var parserInfo = new ExecInfo()
                 {
                     Name = rootNodes[ii].Name,
-                    FileName = node.Attributes["FileName"].Value,
-                    Version = node.Attributes["Version"].Value,
+                    FileName = node.Attributes["FileName"]?.Value,
+                    Version = node.Attributes["Version"]?.Value,
                     Command = node.Attributes["Command"] != null ? node.Attributes["Command"].Value : "",
                     Desc = node.Attributes["Desc"] != null ? node.Attributes["Desc"].Value : "",
                     ExitCode = node.Attributes["ExitCode"] != null ? int.Parse(node.Attributes["ExitCode"].Value) : 0,
@@ -363,9 +370,9 @@ public static class ExecuteHelper
             if (type == RunExecuteProgramResultType.RunPassed)
             {
                 // Passed counts consecutive pass results and wraps back to 0 at MaxPassed.
-                // MaxPassed is read from the record node and defaults to 1, which resets at once.
+                // MaxPassed comes from the list entry and defaults to 0, which resets at once.
                 // With MaxPassed 3 the count goes 0→1→2→0.
-                var maxPassed = targetNode.Attributes["MaxPassed"] != null ? int.Parse(targetNode.Attributes["MaxPassed"].Value) : 1;
+                var maxPassed = execInfo.MaxPassed;
                 var passedVal = targetNode.Attributes["Passed"] != null ? int.Parse(targetNode.Attributes["Passed"].Value) : 0;
                 passedVal += 1;
                 if (passedVal >= maxPassed)

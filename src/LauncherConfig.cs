@@ -77,10 +77,9 @@ namespace RalleRa
             if (string.IsNullOrEmpty(filePathName)) filePathName = MainWindowViewModel.LauncherDir + $"\\{FileName}";
             PrivateProfileStringHelper = new PrivateProfileStringHelper(filePathName);
 
-            // Defaults are written when IsEmptySection returns false; any existing values in the
-            // section are then overwritten with language 0, server "KOR" and the NX game type and
-            // backup path.
-            if (!PrivateProfileStringHelper.IsEmptySection())
+            // Defaults are written only when the file holds no section yet: language 0, server
+            // "KOR" and the NX game type and backup path. Saved settings are kept.
+            if (PrivateProfileStringHelper.IsEmptySection())
             {
                 PrivateProfileStringHelper.SetValue(SectionName, LanguageName, "0");
                 PrivateProfileStringHelper.SetValue(SectionName, GameTypeName, NXPath.GameType);

@@ -97,7 +97,7 @@ public class LogController
         catch (Exception ex)
         {
             MessageBoxExtension.Error(ex.Message);
-            Error(ex.Message);
+            Console.WriteLine("[Exception] [WriteFile] " + ex.Message);
         }
     }
 

@@ -43,7 +43,8 @@ internal class PerformanceCounterController
     [SupportedOSPlatform("windows")]
     public static int GetManagementClassCount(String processorName)
     {
-        return GetManagementClass(processorName).Count;
+        using var instances = GetManagementClass(processorName);
+        return instances.Count;
     }
 
     /// <summary>
@@ -62,7 +63,8 @@ internal class PerformanceCounterController
     [SupportedOSPlatform("windows")]
     public static int GetManagementObjectCount(String processorName)
     {
-        return GetManagementObjectSearcher(processorName).Count;
+        using var results = GetManagementObjectSearcher(processorName);
+        return results.Count;
     }
 
     /// <summary>
@@ -76,7 +78,8 @@ internal class PerformanceCounterController
         var NameList = new List<String>();
         try
         {
-            foreach (ManagementObject queryObj in GetManagementObjectSearcher(processorName))
+            using var results = GetManagementObjectSearcher(processorName);
+            foreach (ManagementObject queryObj in results)
             {
                 if (queryObj[key] != null)
                 {
@@ -127,7 +130,8 @@ internal class PerformanceCounterController
         var NameList = new List<String>();
         try
         {
-            foreach (ManagementObject queryObj in GetManagementClass(processorName))
+            using var instances = GetManagementClass(processorName);
+            foreach (ManagementObject queryObj in instances)
             {
                 var val = queryObj.Properties[key];
                 if (val != null)
@@ -242,7 +246,8 @@ internal class PerformanceCounterController
         var msgList = new List<string>();
         var systemType = String.Empty;
 
-        foreach (var obj in GetManagementClass("Win32_ComputerSystem"))
+        using var instances = GetManagementClass("Win32_ComputerSystem");
+        foreach (var obj in instances)
         {
             systemType = (obj as ManagementObject)["SystemType"].ToString();
         }
@@ -284,7 +289,8 @@ internal class PerformanceCounterController
     {
         var NameList = new List<string>();
 
-        foreach (ManagementObject queryObj in GetManagementClass("Win32_Processor"))
+        using var instances = GetManagementClass("Win32_Processor");
+        foreach (ManagementObject queryObj in instances)
         {
             NameList.Add(queryObj["CurrentClockSpeed"].ToString());
         }
@@ -405,7 +411,8 @@ internal class PerformanceCounterController
     {
         List<string> msgList = new List<string>();
 
-        foreach (ManagementObject obj in GetManagementClass("Win32_LogicalDisk"))
+        using var instances = GetManagementClass("Win32_LogicalDisk");
+        foreach (ManagementObject obj in instances)
         {
             msgList.Add(obj["deviceid"].ToString());
         }
@@ -537,7 +544,8 @@ internal class PerformanceCounterController
 
         try
         {
-            foreach (ManagementObject queryObj in GetManagementClass("Win32_NetworkAdapterConfiguration"))
+            using var instances = GetManagementClass("Win32_NetworkAdapterConfiguration");
+            foreach (ManagementObject queryObj in instances)
             {
                 if ((bool)queryObj["IPEnabled"])
                 {
@@ -569,7 +577,8 @@ internal class PerformanceCounterController
 
         try
         {
-            foreach (ManagementObject queryObj in GetManagementClass("Win32_NetworkAdapterConfiguration"))
+            using var instances = GetManagementClass("Win32_NetworkAdapterConfiguration");
+            foreach (ManagementObject queryObj in instances)
             {
                 if ((bool)queryObj["IPEnabled"])
                 {

@@ -70,8 +70,9 @@ public static class ProcessHelper
 
     public static void CheckProcessRun(string dirPath, Action onExited, Action<string> onFailed, bool isExited = true)
     {
-        var name = dirPath.GetFileName();
-        // Nothing is started while a process with the file's name is already running.
+        var name = FileExtension.GetFileNameWithoutExtension(dirPath);
+        // Nothing is started while a process with the file's name (without extension) is already
+        // running.
         if (FindProcess(name))
         {
             onFailed?.Invoke("Find Process: " + dirPath);
@@ -134,12 +135,13 @@ public static class ProcessHelper
 
             proc.Start();
 
-            // Closing stdin after the command makes cmd exit once the command finishes. Stdout is
-            // read fully before stderr.
+            // Closing stdin after the command makes cmd exit once the command finishes. Stderr is
+            // read in the background while stdout is read, so neither pipe can fill and block cmd.
             proc.StandardInput.Write(command + Environment.NewLine);
             proc.StandardInput.Close();
+            var errorTask = proc.StandardError.ReadToEndAsync();
             var outputResult = proc.StandardOutput.ReadToEnd();
-            var errorResult = proc.StandardError.ReadToEnd();
+            var errorResult = errorTask.Result;
             proc.WaitForExit();
             proc.Close();
 

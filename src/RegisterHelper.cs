@@ -16,20 +16,19 @@ namespace RalleRa
         [SupportedOSPlatform("windows")]
         public static RegistryKey? GetHiveKey(string name)
         {
-            // Matching is case-insensitive. The long names must start the string, but the short
-            // forms match anywhere, so a path containing "HKCU" in a subkey segment also selects
-            // that hive. Order matters: HKCR, HKCU and HKLM are tested before HKU.
-            if (name.ToUpper().StartsWith("HKEY_CLASSES_ROOT") || name.ToUpper().Contains("HKCR"))
+            // Matching is case-insensitive. The long name or its short form (HKCR, HKCU, HKLM,
+            // HKU) must start the string, so a later segment never selects a hive.
+            if (name.ToUpper().StartsWith("HKEY_CLASSES_ROOT") || name.ToUpper().StartsWith("HKCR"))
                 return Registry.ClassesRoot;
             else if (name.ToUpper().StartsWith("HKEY_CURRENT_CONFIG"))
                 return Registry.CurrentConfig;
-            else if (name.ToUpper().StartsWith("HKEY_CURRENT_USER") || name.ToUpper().Contains("HKCU"))
+            else if (name.ToUpper().StartsWith("HKEY_CURRENT_USER") || name.ToUpper().StartsWith("HKCU"))
                 return Registry.CurrentUser;
-            else if (name.ToUpper().StartsWith("HKEY_LOCAL_MACHINE") || name.ToUpper().Contains("HKLM"))
+            else if (name.ToUpper().StartsWith("HKEY_LOCAL_MACHINE") || name.ToUpper().StartsWith("HKLM"))
                 return Registry.LocalMachine;
             else if (name.ToUpper().StartsWith("HKEY_PERFORMANCE_DATA"))
                 return Registry.PerformanceData;
-            else if (name.ToUpper().StartsWith("HKEY_USERS") || name.ToUpper().Contains("HKU"))
+            else if (name.ToUpper().StartsWith("HKEY_USERS") || name.ToUpper().StartsWith("HKU"))
                 return Registry.Users;
 
             // A null result means no hive name was recognized. The callers check for null before
@@ -43,26 +42,25 @@ namespace RalleRa
         /// <param name="name">레지스트리 키</param>
         /// <returns></returns>
         [SupportedOSPlatform("windows")]
-        public static RegistryHive GetRegistryHive(string name)
+        public static RegistryHive? GetRegistryHive(string name)
         {
             // This uses the same matching rules as GetHiveKey, but returns the enum for use with
             // RegistryKey.OpenBaseKey.
-            if (name.ToUpper().StartsWith("HKEY_CLASSES_ROOT") || name.ToUpper().Contains("HKCR"))
+            if (name.ToUpper().StartsWith("HKEY_CLASSES_ROOT") || name.ToUpper().StartsWith("HKCR"))
                 return RegistryHive.ClassesRoot;
             else if (name.ToUpper().StartsWith("HKEY_CURRENT_CONFIG"))
                 return RegistryHive.CurrentConfig;
-            else if (name.ToUpper().StartsWith("HKEY_CURRENT_USER") || name.ToUpper().Contains("HKCU"))
+            else if (name.ToUpper().StartsWith("HKEY_CURRENT_USER") || name.ToUpper().StartsWith("HKCU"))
                 return RegistryHive.CurrentUser;
-            else if (name.ToUpper().StartsWith("HKEY_LOCAL_MACHINE") || name.ToUpper().Contains("HKLM"))
+            else if (name.ToUpper().StartsWith("HKEY_LOCAL_MACHINE") || name.ToUpper().StartsWith("HKLM"))
                 return RegistryHive.LocalMachine;
             else if (name.ToUpper().StartsWith("HKEY_PERFORMANCE_DATA"))
                 return RegistryHive.PerformanceData;
-            else if (name.ToUpper().StartsWith("HKEY_USERS") || name.ToUpper().Contains("HKU"))
+            else if (name.ToUpper().StartsWith("HKEY_USERS") || name.ToUpper().StartsWith("HKU"))
                 return RegistryHive.Users;
 
-            // An unrecognized name falls back to Users rather than signalling a failure, so
-            // callers cannot tell a miss from a real HKU match.
-            return RegistryHive.Users;
+            // A null result means no hive name was recognized, as in GetHiveKey.
+            return null;
         }
 
 
@@ -155,8 +153,9 @@ namespace RalleRa
         /// <param name="subkey">서브키</param>
         /// <param name="args">인수</param>
         /// <param name="throwOnMissingSubKey">서브키가 해당 키에 없을 경우 강제 종료 반환</param>
+        /// <returns>true/false</returns>
         [SupportedOSPlatform("windows")]
-        public static void DeleteSubKey(string hiveKey, string subkey, bool throwOnMissingSubKey = false, params object[] args)
+        public static bool DeleteSubKey(string hiveKey, string subkey, bool throwOnMissingSubKey = false, params object[] args)
         {
             RegistryKey? reg = GetHiveKey(hiveKey);
 
@@ -173,13 +172,15 @@ namespace RalleRa
             try
             {
                 // The key must have no subkeys of its own. Otherwise DeleteSubKey throws, and the
-                // error is only logged.
+                // error is logged and false is returned.
                 reg.DeleteSubKey(sk, throwOnMissingSubKey);
+                return true;
             }
             catch (Exception ex)
             {
                 LogController.Error(ex.Message);
             }
+            return false;
         }
 
         /// <summary>
@@ -193,9 +194,8 @@ namespace RalleRa
             RegistryKey? key = GetHiveKey(hiveKey);
             if (key != null)
             {
-                // The key is opened for writing even though it is only read, so the call needs
-                // write access to succeed.
-                RegistryKey? openKey = key.OpenSubKey(subkey, true);
+                // The key is opened read-only, so a plain read needs no write access.
+                using RegistryKey? openKey = key.OpenSubKey(subkey, false);
                 if (openKey != null)
                     return openKey.GetValue(name);
             }
@@ -217,7 +217,7 @@ namespace RalleRa
             RegistryKey? key = GetHiveKey(hiveKey);
             if (key != null)
             {
-                RegistryKey? openKey = key.OpenSubKey(subkey, true);
+                using RegistryKey? openKey = key.OpenSubKey(subkey, true);
                 if (openKey != null)
                 {
                     // The value is always stored as REG_SZ. Non-string values are converted to
@@ -266,11 +266,11 @@ namespace RalleRa
                 {
                     try
                     {
-                        RegistryKey? defaultKey = RegistryKey.OpenBaseKey(hive, view);
+                        using RegistryKey? defaultKey = RegistryKey.OpenBaseKey(hive, view);
                         if (defaultKey == null)
                             continue;
 
-                        RegistryKey? subKey = defaultKey.OpenSubKey(registKey);
+                        using RegistryKey? subKey = defaultKey.OpenSubKey(registKey);
                         if (subKey == null)
                             continue;
 
@@ -280,7 +280,7 @@ namespace RalleRa
                         {
                             if (!string.IsNullOrEmpty(subKeyName))
                             {
-                                RegistryKey? subOpenKey = subKey.OpenSubKey(subKeyName);
+                                using RegistryKey? subOpenKey = subKey.OpenSubKey(subKeyName);
                                 if (subOpenKey == null)
                                     continue;
 
@@ -345,11 +345,11 @@ namespace RalleRa
                 {
                     try
                     {
-                        RegistryKey? defaultKey = RegistryKey.OpenBaseKey(hive, view);
+                        using RegistryKey? defaultKey = RegistryKey.OpenBaseKey(hive, view);
                         if (defaultKey == null)
                             continue;
 
-                        RegistryKey? subKey = defaultKey.OpenSubKey(registKey);
+                        using RegistryKey? subKey = defaultKey.OpenSubKey(registKey);
                         if (subKey == null)
                             continue;
 
@@ -357,7 +357,7 @@ namespace RalleRa
                         {
                             if (!string.IsNullOrEmpty(subKeyName))
                             {
-                                RegistryKey? subOpenKey = subKey.OpenSubKey(subKeyName);
+                                using RegistryKey? subOpenKey = subKey.OpenSubKey(subKeyName);
                                 if (subOpenKey == null)
                                     continue;
 
@@ -450,11 +450,11 @@ namespace RalleRa
         {
             try
             {
-                RegistryKey? defaultKey = RegistryKey.OpenBaseKey(hive, view);
+                using RegistryKey? defaultKey = RegistryKey.OpenBaseKey(hive, view);
                 if (defaultKey == null)
                     return string.Empty;
 
-                RegistryKey? subKey = defaultKey.OpenSubKey(registKey);
+                using RegistryKey? subKey = defaultKey.OpenSubKey(registKey);
                 if (subKey == null)
                     return string.Empty;
 
@@ -498,11 +498,11 @@ namespace RalleRa
                 {
                     try
                     {
-                        RegistryKey? defaultKey = RegistryKey.OpenBaseKey(hive, view);
+                        using RegistryKey? defaultKey = RegistryKey.OpenBaseKey(hive, view);
                         if (defaultKey == null)
                             continue;
 
-                        RegistryKey? subKey = defaultKey.OpenSubKey(registKey);
+                        using RegistryKey? subKey = defaultKey.OpenSubKey(registKey);
                         if (subKey == null)
                             continue;
 

@@ -24,7 +24,7 @@ namespace RalleRa
         public static extern int GetWindowText(int hWnd, StringBuilder text, int count);
 
         [DllImport("user32.dll")]
-        public static extern long GetWindowLong(int hWnd, int nIndex);
+        public static extern int GetWindowLong(int hWnd, int nIndex);
 
         [DllImport("user32.dll")]
         public static extern IntPtr GetForegroundWindow();

@@ -19,9 +19,9 @@ internal class PrivateProfileStringHelper
     public bool IsEmptySection()
     {
         if (this.Sections == null || this.Sections.Count == 0)
-            return false;
-        else
             return true;
+        else
+            return false;
     }
 
         
