@@ -141,9 +141,8 @@ public static class FileCheckHelper
                 if (!string.IsNullOrEmpty(fileHash) && string.Equals(hash, fileHash.Trim(), StringComparison.OrdinalIgnoreCase))
                 {
                     index++;
-                    // Reported after the increment, so once the first file matches the value
-                    // passed is 2.
-                    onProgress?.Invoke(index + 1);
+                    // Reported after the increment: the count of files matched so far.
+                    onProgress?.Invoke(index);
                     if (hashDatas.Count <= index)
                     {
                         onSuccess?.Invoke();
@@ -188,6 +187,10 @@ public static class FileCheckHelper
                     onFailed?.Invoke($"{filePath} : {hash} != {fileHash}");
                 }
             }
+            else
+            {
+                onFailed?.Invoke($"Error calculating SHA256 for file '{filePath}'");
+            }
         }
         catch (Exception ex)
         {
@@ -208,8 +211,8 @@ public static class FileCheckHelper
     }
 
     /// <summary>
-    /// Returns lowercase hex, or an empty string on any error. SHA256FileCheck then invokes neither
-    /// callback.
+    /// Returns lowercase hex, or an empty string on any error, which SHA256FileCheck reports as a
+    /// failure.
     /// </summary>
     public static string GetSHA256Hash(string filePath)
     {

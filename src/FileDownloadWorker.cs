@@ -27,7 +27,7 @@ namespace RalleRa
         {
             int retryCount = 0;
 
-            while (retryCount < MaxRetries)
+            while (retryCount < MaxRetries && !eventArgs.Cancel)
             {
                 try
                 {
@@ -45,16 +45,20 @@ namespace RalleRa
                     // HttpWebRequest로 이어받기 설정
                     var request = (HttpWebRequest)WebRequest.Create(Url);
                     request.Method = "GET";
-                    // Asks only for bytes after those already on disk; a server that ignores Range
-                    // returns the whole file, written after the existing bytes.
+                    // Asks only for bytes after those already on disk.
                     request.AddRange(existingFileSize); // 이어받기 위한 Range 설정
                     // Timeout covers getting the response, not reading the body.
                     request.Timeout = 5000; // 5초 타임아웃 설정
 
                     using (var response = (HttpWebResponse)request.GetResponse())
                     {
+                        // Only 206 Partial Content continues the file; a server that ignores Range
+                        // sends the whole file, which starts the file over.
+                        if (response.StatusCode != HttpStatusCode.PartialContent)
+                            existingFileSize = bytesReceived = 0;
+
                         using (Stream responseStream = response.GetResponseStream())
-                        using (FileStream fileStream = new FileStream(FilePath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None))
+                        using (FileStream fileStream = new FileStream(FilePath, existingFileSize > 0 ? FileMode.OpenOrCreate : FileMode.Create, FileAccess.Write, FileShare.None))
                         {
                             // 기존 파일 이어서 쓰기
                             fileStream.Seek(existingFileSize, SeekOrigin.Begin);
@@ -75,15 +79,13 @@ namespace RalleRa
                                 fileStream.Write(buffer, 0, bytesRead);
                                 bytesReceived += bytesRead;
 
-                                // ContentLength is -1 when unknown, making the total one short of
-                                // the real size.
-                                ReportProgress(0, new ProgressChanged(bytesReceived, response.ContentLength + existingFileSize));
+                                // ContentLength is -1 when unknown; the total is then reported as -1.
+                                ReportProgress(0, new ProgressChanged(bytesReceived, response.ContentLength < 0 ? -1 : response.ContentLength + existingFileSize));
                             }
                         }
                     }
 
-                    // On cancel the while loop repeats with a fresh request, since retryCount is
-                    // unchanged.
+                    // On cancel the while loop ends without reporting completion.
                     if (!eventArgs.Cancel)
                     {
                         Completed(bytesReceived);

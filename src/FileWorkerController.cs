@@ -35,6 +35,7 @@ namespace RalleRa
                 if (eventArgs.Error != null)
                 {
                     OnFailed?.Invoke(eventArgs.Error.Message);
+                    IsFailed = true;
                 }
                 // IsFailed is reset here so the same instance can run again; when set, OnComplete
                 // is skipped.

@@ -38,8 +38,8 @@ namespace RalleRa
         }
 
         /// <summary>
-        /// Retries recurse with the same WebRequest object, so Tries + 1 attempts are made in
-        /// total.
+        /// Each retry recurses with a new WebRequest for the same address, so Tries + 1 attempts
+        /// are made in total.
         /// </summary>
         protected override WebResponse GetWebResponse(WebRequest request)
         {
@@ -58,7 +58,7 @@ namespace RalleRa
                 Tries--;
 
                 // 재시도
-                return GetWebResponse(request);
+                return GetWebResponse(GetWebRequest(request.RequestUri));
             }
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.IO;
+using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 
@@ -27,11 +28,11 @@ namespace RalleRa
         }
 
         // BackgroundWorker의 DoWork 이벤트에서 호출될 메서드
-        public override async void Worker_DoWork(object sender, DoWorkEventArgs eventArgs)
+        public override void Worker_DoWork(object sender, DoWorkEventArgs eventArgs)
         {
             int retryCount = 0;
 
-            while (retryCount < MaxRetries)
+            while (retryCount < MaxRetries && !eventArgs.Cancel)
             {
                 try
                 {
@@ -51,13 +52,17 @@ namespace RalleRa
                     // An open-ended range asks for everything from the current file length.
                     request.Headers.Range = new RangeHeaderValue(existingFileSize, null);
 
-                    using (HttpResponseMessage response = await client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead))
+                    using (HttpResponseMessage response = client.Send(request, HttpCompletionOption.ResponseHeadersRead))
                     {
                         // Any non-success status becomes HttpRequestException, counted as a retry.
                         response.EnsureSuccessStatusCode();
+                        // Only 206 Partial Content continues the file; a server that ignores Range
+                        // sends the whole file, which starts the file over.
+                        if (response.StatusCode != HttpStatusCode.PartialContent)
+                            existingFileSize = bytesReceived = 0;
 
-                        using (Stream responseStream = await response.Content.ReadAsStreamAsync())
-                        using (FileStream fileStream = new FileStream(FilePath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None))
+                        using (Stream responseStream = response.Content.ReadAsStream())
+                        using (FileStream fileStream = new FileStream(FilePath, existingFileSize > 0 ? FileMode.OpenOrCreate : FileMode.Create, FileAccess.Write, FileShare.None))
                         {
                             // 기존 파일 이어서 쓰기
                             fileStream.Seek(existingFileSize, SeekOrigin.Begin);
@@ -65,7 +70,7 @@ namespace RalleRa
                             byte[] buffer = new byte[BufferSize];
                             int bytesRead;
 
-                            while ((bytesRead = await responseStream.ReadAsync(buffer, 0, buffer.Length)) > 0)
+                            while ((bytesRead = responseStream.Read(buffer, 0, buffer.Length)) > 0)
                             {
                                 if (IsCancellationRequested())
                                 {
@@ -73,7 +78,7 @@ namespace RalleRa
                                     break;
                                 }
 
-                                await fileStream.WriteAsync(buffer, 0, bytesRead);
+                                fileStream.Write(buffer, 0, bytesRead);
                                 bytesReceived += bytesRead;
                                 // ContentLength is the size of the remaining part, so the existing
                                 // length is added for the full total.

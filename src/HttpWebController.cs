@@ -18,13 +18,15 @@ namespace RalleRa
         /// <param name="webPageString">결과 HTML 소스</param>
         public static void GetHTTPContent(string urlString, StringBuilder webPageString)
         {
-            // The request, response and stream are never disposed, so the connection stays open
-            // until collected.
+            // The response and stream are disposed when the method returns, freeing the connection.
             HttpWebRequest myRequest        = (HttpWebRequest)WebRequest.Create(urlString);
-            HttpWebResponse myResponse      = (HttpWebResponse)myRequest.GetResponse();
-            Stream mystream                 = myResponse.GetResponseStream();
+            using HttpWebResponse myResponse = (HttpWebResponse)myRequest.GetResponse();
+            using Stream mystream           = myResponse.GetResponseStream();
             
             byte[] dataBuffer               = new byte[8192];
+            // One UTF-8 decoder for the whole body keeps a character split between reads whole.
+            Decoder decoder                 = System.Text.Encoding.UTF8.GetDecoder();
+            char[] charBuffer               = new char[System.Text.Encoding.UTF8.GetMaxCharCount(8192)];
             string sResponse                = null;
 
             int READBUFFER_SIZE             = 8192;
@@ -35,8 +37,7 @@ namespace RalleRa
                 bytesRead           = mystream.Read(dataBuffer, 0, READBUFFER_SIZE);
                 if (bytesRead != 0)
                 {
-                    // Decodes each chunk as ASCII, so bytes over 127 become '?'.
-                    sResponse       = System.Text.Encoding.ASCII.GetString(dataBuffer, 0, bytesRead);
+                    sResponse       = new string(charBuffer, 0, decoder.GetChars(dataBuffer, 0, bytesRead, charBuffer, 0));
                     webPageString.Append(sResponse);
                 }
 
@@ -162,46 +163,47 @@ namespace RalleRa
             webrequest.SendChunked      = true;
 
             sw                          = webrequest.GetRequestStream();
-            fs                          = new FileStream(localPath, FileMode.Open, FileAccess.Read, FileShare.Read);
-            int rSize                   = 0;
-            byte[] sendData             = new byte[1024];            
-
-            while ((rSize = fs.Read(sendData, 0, sendData.Length)) > 0)
+            try
             {
-                sw.Write(sendData, 0, rSize);
-            }
+                fs                      = new FileStream(localPath, FileMode.Open, FileAccess.Read, FileShare.Read);
+                int rSize               = 0;
+                byte[] sendData         = new byte[1024];            
 
-            // Streams are closed before the response is read, since the body must be finished
-            // first; an exception in the loop skips all of this.
-            if (fs != null)
-            {
-                try
+                while ((rSize = fs.Read(sendData, 0, sendData.Length)) > 0)
                 {
-                    fs.Close();
-                    fs.Dispose();
+                    sw.Write(sendData, 0, rSize);
                 }
-                catch { }
             }
-
-            if (sw != null)
+            finally
             {
-                try
+                // Streams are closed before the response is read, since the body must be finished
+                // first; they are closed also when the loop throws.
+                if (fs != null)
                 {
-                    sw.Close();
-                    sw.Dispose();
+                    try
+                    {
+                        fs.Close();
+                        fs.Dispose();
+                    }
+                    catch { }
                 }
-                catch { }
+
+                if (sw != null)
+                {
+                    try
+                    {
+                        sw.Close();
+                        sw.Dispose();
+                    }
+                    catch { }
+                }
             }
 
             if (webrequest != null)
             {
-                try
-                {
-                    // The response is only fetched to finish the request; errors from it are
-                    // ignored.
-                    webrequest.GetResponse().Close();
-                }
-                catch { }
+                // The response is fetched to finish the request; an error from it reaches the
+                // caller.
+                webrequest.GetResponse().Close();
             }
         }
     }

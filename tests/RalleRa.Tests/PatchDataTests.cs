@@ -19,6 +19,20 @@ public class PatchDataTests
     }
 
     [Fact]
+    public void FileCheckHelper_SHA256FailsWhenFileCannotBeRead()
+    {
+        using var dir = new TempDir();
+        var path = dir.File("patch.gfz");
+        File.WriteAllText(path, "123456789");
+        string result = "";
+
+        using (new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            FileCheckHelper.SHA256FileCheck(path, "abc", () => result = "ok", msg => result = "failed");
+
+        Assert.Equal("failed", result);
+    }
+
+    [Fact]
     public void PatcherData_LegacyAndNXVersionsRoundTrip()
     {
         using var dir = new TempDir();

@@ -5,7 +5,8 @@ namespace RalleRa.Tests;
 
 /// <summary>
 /// A small HTTP file server on 127.0.0.1 for the download tests: serves the registered
-/// paths, honours "Range: bytes=N-", answers 404 for anything else and counts the requests.
+/// paths, honours "Range: bytes=N-" (unless IgnoreRange), answers 404 for anything else and for
+/// the next FailNext requests, and counts the requests.
 /// </summary>
 public sealed class TestServer : IDisposable
 {
@@ -13,6 +14,8 @@ public sealed class TestServer : IDisposable
     private readonly Dictionary<string, byte[]> files = new();
     public readonly List<string> Requests = new();
     public string Base { get; }
+    public bool IgnoreRange;
+    public int FailNext;
 
     public TestServer()
     {
@@ -38,6 +41,7 @@ public sealed class TestServer : IDisposable
             lock (Requests) Requests.Add(path + " " + context.Request.Headers["Range"]);
             byte[]? data;
             lock (files) files.TryGetValue(path, out data);
+            if (FailNext > 0) { FailNext--; data = null; }
             var response = context.Response;
             if (data == null)
             {
@@ -47,7 +51,7 @@ public sealed class TestServer : IDisposable
             }
             long from = 0;
             var range = context.Request.Headers["Range"];
-            if (range != null && range.StartsWith("bytes="))
+            if (!IgnoreRange && range != null && range.StartsWith("bytes="))
             {
                 from = long.Parse(range.Substring(6).TrimEnd('-'));
                 response.StatusCode = 206;

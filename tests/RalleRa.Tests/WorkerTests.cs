@@ -23,8 +23,13 @@ public class WorkerTests
         return false;
     }
 
-    [Fact]
-    public async Task FileDownloadWorker_ResumesPartialFileAndReportsProgress()
+    private static BGWorker Downloader(bool httpClient, string url, string path) =>
+        httpClient ? new HttpClientWorker(url, path) : new FileDownloadWorker(url, path);
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public async Task DownloadWorkers_ResumePartialFileOrStartOverWhenRangeIgnored(bool httpClient)
     {
         using var server = new TestServer();
         using var dir = new TempDir();
@@ -34,12 +39,39 @@ public class WorkerTests
         File.WriteAllBytes(path, data.Take(20000).ToArray());
         var progress = new List<ProgressChanged>();
 
-        var result = await Run(new FileDownloadWorker(server.Base + "/patch.gfz", path), progress);
+        var result = await Run(Downloader(httpClient, server.Base + "/patch.gfz", path), progress);
 
         Assert.Equal("completed 50000", result);
         Assert.Equal(data, File.ReadAllBytes(path));
         Assert.Contains("/patch.gfz bytes=20000-", server.Requests);
         Assert.True(await Reported(progress, p => p.BytesReceived == 50000 && p.TotalBytesToReceive == 50000));
+
+        // A server that ignores Range sends the whole file, which replaces the partial one.
+        server.IgnoreRange = true;
+        File.WriteAllBytes(path, data.Take(20000).ToArray());
+        Assert.Equal("completed 50000", await Run(Downloader(httpClient, server.Base + "/patch.gfz", path)));
+        Assert.Equal(data, File.ReadAllBytes(path));
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public async Task DownloadWorkers_StopWhenCancelled(bool httpClient)
+    {
+        using var server = new TestServer();
+        using var dir = new TempDir();
+        server.Add("/patch.gfz", new byte[50000]);
+        var worker = Downloader(httpClient, server.Base + "/patch.gfz", dir.File("patch.gfz"));
+        var reported = "";
+        worker.OnCompleted += (s, count) => reported = "completed";
+        worker.OnFailed += (s, msg) => reported = "failed";
+
+        worker.Start();
+        worker.Cancel();
+        await Task.Delay(1000);
+
+        Assert.Single(server.Requests);
+        Assert.Equal("", reported);
     }
 
     [Fact]
@@ -52,6 +84,39 @@ public class WorkerTests
 
         Assert.StartsWith("failed Web error", result);
         Assert.Equal(3, server.Requests.Count);
+    }
+
+    [Fact]
+    public void GZWebClient_RetriesAFailedRequest()
+    {
+        using var server = new TestServer();
+        server.Add("/ncsi.txt", "ok"u8.ToArray());
+        server.FailNext = 2;
+        using var client = new GZWebClient();
+
+        Assert.Equal("ok", client.DownloadString(server.Base + "/ncsi.txt"));
+        Assert.Equal(3, server.Requests.Count);
+    }
+
+    private sealed class Uploader : HttpWebController
+    {
+        public void Send(string url, string path) => Transfer(url, path);
+    }
+
+    [Fact]
+    public void HttpWebController_ReadsUtf8PageAndReportsRejectedUpload()
+    {
+        using var server = new TestServer();
+        using var dir = new TempDir();
+        var text = string.Concat(Enumerable.Repeat("패치 서버 목록 ", 3000));
+        server.Add("/page.html", System.Text.Encoding.UTF8.GetBytes(text));
+        var page = new System.Text.StringBuilder();
+
+        HttpWebController.GetHTTPContent(server.Base + "/page.html", page);
+        Assert.Equal(text, page.ToString());
+
+        File.WriteAllText(dir.File("up.txt"), "data");
+        Assert.Throws<System.Net.WebException>(() => new Uploader().Send(server.Base + "/upload", dir.File("up.txt")));
     }
 
     [Fact]
