@@ -1,23 +1,4 @@
-using System;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Media.Animation;
-using System.Windows.Interop;
-
-using System.Linq.Expressions;
-
-using System.IO.Compression;
-using System.Xml.Serialization;
-
-using System.Security.Cryptography;
-using System.Management;
-using System.Net.NetworkInformation;
-
-using Microsoft.Win32;
-using System.Net.Mail;
-using System.Net.Http;
-using System.Net.WebSockets;
-using Microsoft.VisualBasic;
 
 namespace RalleRa
 {
