@@ -160,9 +160,9 @@ namespace RalleRa
         #region Language
         private ICommand? languageCommand { get; set; } = null;
         public ICommand LanguageCommand => languageCommand ?? (languageCommand = new DelegateCommand(SetLanguage));
-        private void SetLanguage(object obj)
+        private void SetLanguage(object parameter)
         {
-            GameLanguage gameLanguage = obj as GameLanguage;
+            GameLanguage gameLanguage = parameter as GameLanguage;
             LanguageLabel = EnumHelper.GetLanguageText(gameLanguage.Language);
 
             this.GameSettingData.SelectLanguageIndex = gameLanguage.Index;
@@ -181,7 +181,7 @@ namespace RalleRa
 
         private ICommand? patchStartCommand { get; set; } = null;
         public ICommand PatchStartCommand => patchStartCommand ?? (patchStartCommand = new DelegateCommand(StartPatch));
-        private void StartPatch(object obj)
+        private void StartPatch(object parameter)
         {
             LogInfo($"{nameof(StartPatch)} PatchState.StartPatch");
             Page?.LauncherStart(false);
