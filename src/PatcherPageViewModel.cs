@@ -381,9 +381,9 @@ namespace RalleRa
             Page?.LauncherStart(true);
         }
 
-        public void SetEnabledPage(bool isState)
+        public void SetEnabledPage(bool isEnabled)
         {
-            Page?.SetEnabledPage(isState);
+            Page?.SetEnabledPage(isEnabled);
         }
 
         #region Process Update
