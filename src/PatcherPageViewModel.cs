@@ -2362,15 +2362,15 @@ namespace RalleRa
 
                         state = patchProcess.State;
                         nextState = patchProcess.NextState;
-                        double fileFileSize = patchProcess.WebFileSize;
+                        double webFileSize = patchProcess.WebFileSize;
                         string downloadFileAddress = patchServerAddress + @"/" + patchDataFile;
                         string downloadFilePath = localGameBinDir + @"\" + patchDataFile;
 
                         string logUrl = GetShowUrl(downloadFileAddress);
                         double localFileSize = FileExtension.GetFileSize(downloadFilePath);
-                        if (localFileSize == fileFileSize)
+                        if (localFileSize == webFileSize)
                         {
-                            LogInfo($"[BGD] [{(int)state}. {state}] [Local Check] {patchDataFile} / {localFileSize} = {fileFileSize}");
+                            LogInfo($"[BGD] [{(int)state}. {state}] [Local Check] {patchDataFile} / {localFileSize} = {webFileSize}");
                             BackGroundDownloadCount++;
                             IsBackGroundDownload = false;
 
