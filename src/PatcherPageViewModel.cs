@@ -3284,17 +3284,17 @@ namespace RalleRa
             }
 
             string fileName = fileSplit[fileSplit.Length - 1];
-            string fileNamePath = string.Empty;
+            string fileNamePrefix = string.Empty;
             for (int i = 0; i < fileSplit.Length - 1; i++)
             {
-                fileNamePath += fileSplit[i] + "_";
+                fileNamePrefix += fileSplit[i] + "_";
             }
 
             string nextNumber = (version + nextIndex).ToString();
             if (patcherData.GameType != GameType.TVNX)
                 nextNumber = nextNumber.PadLeft(FileExtension.GetFileNameWithoutExtension(fileName).Length, '0');
 
-            return fileNamePath + nextNumber + FileExtension.GetExtension(fileName);
+            return fileNamePrefix + nextNumber + FileExtension.GetExtension(fileName);
         }
 
         private bool IsDriveSize(string source, string deleteFolder = "")
