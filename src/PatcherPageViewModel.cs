@@ -21,9 +21,9 @@ namespace RalleRa
         private string stateLabel = string.Empty;
         private string totalLabel = string.Empty;
         private string currentLabel = string.Empty;
-        private float stateProgress = (float)0;
-        private float totalProgress = (float)0;
-        private float currentProgress = (float)0;
+        private float stateProgress = 0;
+        private float totalProgress = 0;
+        private float currentProgress = 0;
 
         private string gameLabel = string.Empty;
         private string versionLabel = string.Empty;
@@ -367,7 +367,7 @@ namespace RalleRa
             }
         }
 
-        public void SetUILabel(string stateLabel, string totalLabel = "", string currentLabel = "", float totalProgress = (float)0, float currentProgress = (float)0)
+        public void SetUILabel(string stateLabel, string totalLabel = "", string currentLabel = "", float totalProgress = 0, float currentProgress = 0)
         {
             this.StateLabel = stateLabel;
             this.TotalLabel = totalLabel;
