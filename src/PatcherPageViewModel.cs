@@ -185,8 +185,7 @@ namespace RalleRa
         {
             LogInfo($"{nameof(StartPatch)} PatchState.StartPatch");
             Page?.LauncherStart(false);
-            PatchState state = PatchState.StartPatch;
-            AddPatchProcess(new PatchProcess(state));
+            AddPatchProcess(new PatchProcess(PatchState.StartPatch));
         }
         #endregion
 
@@ -257,8 +256,7 @@ namespace RalleRa
 
             if (GameSettingData.StartUpdate == true)
             {
-                PatchState state = PatchState.StartPatch;
-                AddPatchProcess(new PatchProcess(state));
+                AddPatchProcess(new PatchProcess(PatchState.StartPatch));
             }
         }
 
