@@ -67,17 +67,17 @@ namespace RalleRa
         }
 
         /// <summary>
-        /// Always returns 0 to the engine whatever the id. msg and str2 read param as text up front
+        /// Always returns 0 to the engine whatever the id. msg and ansiMsg read param as text up front
         /// even for ids where param is not text.
         /// </summary>
         private int PatchFeedback(uint id, IntPtr param)
         {
             int result                      = 0;
             string msg                      = System.Runtime.InteropServices.Marshal.PtrToStringUni(param);
-            string str2                     = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(param);
+            string ansiMsg                  = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(param);
             string FileName                 = string.Empty;
             long progressValue              = 0;
-            string[] strArray               = new string[2];
+            string[] msgParts               = new string[2];
             int[] numArray                  = new int[3];
             long progressTotal              = 0L;
             long progressCurrent            = 0L;
@@ -88,13 +88,13 @@ namespace RalleRa
             switch (patchCallbackIds)
             {
                 case RTPatchCallbackIDs.EXP_PATCH_WARNING_CALLBACK:
-                    strArray    = IntPtrToStringArray(param, 2);
-                    msg         = strArray[0] + " : " + strArray[1];
+                    msgParts    = IntPtrToStringArray(param, 2);
+                    msg         = msgParts[0] + " : " + msgParts[1];
                     OnState?.Invoke(RTPatchState.Warning, patchCallbackIds, msg, 0, 0);
                     break;
                 case RTPatchCallbackIDs.EXP_PATCH_ERROR_CALLBACK:
-                    strArray    = IntPtrToStringArray(param, 2);
-                    msg         = strArray[0] + " : " + strArray[1];
+                    msgParts    = IntPtrToStringArray(param, 2);
+                    msg         = msgParts[0] + " : " + msgParts[1];
                     OnState?.Invoke(RTPatchState.Error, patchCallbackIds, msg, 0, 0);
                     break;
                 case RTPatchCallbackIDs.EXP_PATCH_PROGRESS:
@@ -151,9 +151,9 @@ namespace RalleRa
                     break;
                 case RTPatchCallbackIDs.EXP_PATCH_SYSTEM_PROMPT:
                     msg = msg + "System Prompt ";
-                    foreach (string str5 in IntPtrToStringArray(param, 3))
+                    foreach (string promptPart in IntPtrToStringArray(param, 3))
                     {
-                        msg = msg + " : " + str5;
+                        msg = msg + " : " + promptPart;
                     }
                     OnState?.Invoke(RTPatchState.Info, patchCallbackIds, msg, 0, 0);
                     break;
@@ -209,7 +209,6 @@ namespace RalleRa
 
                     for (int i = 0; i < count && i < pointArray.Length; i++)
                     {
-                        IntPtr pointstr = pointArray[i];
                         result[i] = System.Runtime.InteropServices.Marshal.PtrToStringUni(pointArray[i]);
                     }
                 }
