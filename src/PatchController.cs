@@ -43,9 +43,9 @@ public class PatchController
         {
             // Both paths are wrapped in double quotes so paths with spaces survive as single
             // arguments.
-            var readCount = PatchApply($"\"{path}\" \"{localpath}\" /u", waitFlag);
+            var applyResult = PatchApply($"\"{path}\" \"{localpath}\" /u", waitFlag);
             // Receives the raw return value of RTPatchApply32.
-            OnEndStatus?.Invoke(readCount);
+            OnEndStatus?.Invoke(applyResult);
         });
     }
 
@@ -67,7 +67,6 @@ public class PatchController
     {
         var id = (int)uid;
 
-        var retErr = EmptyAnsiAnswer;
         bool toggleRetZero = false;
 
         // param is read as an ANSI string for every event; for the percent and file-count events
@@ -233,6 +232,6 @@ public class PatchController
             return IntPtr.Zero;
 
         // Every other event answers with a pointer to an empty ANSI string.
-        return retErr;
+        return EmptyAnsiAnswer;
     }
 }
