@@ -96,13 +96,13 @@ namespace RalleRa
         public List<VersionInfo> GetVersionInfos(int version = 0)
         {
             if (VersionInfos == null) return null;
-            List<VersionInfo> sizeList = new List<VersionInfo>();
+            List<VersionInfo> result = new List<VersionInfo>();
 
             // The newest patch is added from top-level fields only when both are set, so it can
             // appear twice if OldVersionInfo also holds it.
             if (!string.IsNullOrEmpty(PatchDataFileName) && !string.IsNullOrEmpty(FileCRC) && NewVersionInfo > version )
             {
-                sizeList.Add(new VersionInfo(NewVersionInfo, PatchDataFileName, FileCRC));
+                result.Add(new VersionInfo(NewVersionInfo, PatchDataFileName, FileCRC));
             }
 
             foreach(VersionInfo versionInfo in VersionInfos)
@@ -111,13 +111,13 @@ namespace RalleRa
                 {
                     // Copies are returned, so callers can change them without touching
                     // VersionInfos.
-                    sizeList.Add(new VersionInfo(versionInfo.Version, versionInfo.FileName, versionInfo.FileCRC, versionInfo.FileSize));
+                    result.Add(new VersionInfo(versionInfo.Version, versionInfo.FileName, versionInfo.FileCRC, versionInfo.FileSize));
                 }
             }
 
-            sizeList.Sort((a, b) => a.Version.CompareTo(b.Version));
+            result.Sort((a, b) => a.Version.CompareTo(b.Version));
 
-            return sizeList;
+            return result;
         }
 
         /// <summary>
@@ -126,14 +126,14 @@ namespace RalleRa
         /// </summary>
         public static List<VersionInfo> ConvertNXVersionInfo(NXVersionInfo versionInfo)
         {
-            List<VersionInfo> sizeList = new List<VersionInfo>();
+            List<VersionInfo> result = new List<VersionInfo>();
             if (versionInfo.Client != null && versionInfo.Client.Patch != null && versionInfo.Client.Patch.Count > 0)
             {
-                foreach (NXPatch client in versionInfo.Client.Patch)
-                    sizeList.Add(new VersionInfo(client.Version, client.FileName, client.Hash, client.FileSize));
+                foreach (NXPatch patch in versionInfo.Client.Patch)
+                    result.Add(new VersionInfo(patch.Version, patch.FileName, patch.Hash, patch.FileSize));
             }
 
-            return sizeList;
+            return result;
         }
     }
 }
