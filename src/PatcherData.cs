@@ -39,9 +39,9 @@ namespace RalleRa
         public double GetFileSize(string fileName)
         {
             if (FileSizeList == null || FileSizeList.Count == 0) return 0;
-            foreach(var key in FileSizeList)
+            foreach(var entry in FileSizeList)
             {
-                if (fileName.Equals(key.Key.FileName)) return key.Value;
+                if (fileName.Equals(entry.Key.FileName)) return entry.Value;
             }
 
             return 0;
