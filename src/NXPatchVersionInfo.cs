@@ -19,8 +19,7 @@ namespace RalleRa
 
         public static NXPatchVersionInfo Load(string path)
         {
-            NXPatchVersionInfo data = XmlLoaderHelper.LoadXML<NXPatchVersionInfo>(path);
-            return data;
+            return XmlLoaderHelper.LoadXML<NXPatchVersionInfo>(path);
         }
 
         /// <summary>
