@@ -38,7 +38,7 @@ namespace RalleRa
         /// Sorts Client.Patch in place by ascending Version and returns that same list; throws if
         /// Patch is null.
         /// </summary>
-        public List<NXPatch> GetLauncher()
+        public List<NXPatch> GetPatches()
         {
             if (Client == null) return null;
 
