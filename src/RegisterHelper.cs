@@ -85,9 +85,9 @@ namespace RalleRa
             string sk = subKey;
             if (args != null && args.Length > 0)
             {
-                foreach (string ctrlKey in args)
+                foreach (string segment in args)
                 {
-                    sk = sk + "\\" + ctrlKey;
+                    sk = sk + "\\" + segment;
                 }
             }
 
@@ -126,9 +126,9 @@ namespace RalleRa
             string sk = subkey;
             if (args != null && args.Length > 0)
             {
-                foreach (string ctrlKey in args)
+                foreach (string segment in args)
                 {
-                    sk = sk + "\\" + ctrlKey;
+                    sk = sk + "\\" + segment;
                 }
             }
 
@@ -163,9 +163,9 @@ namespace RalleRa
             string sk = subkey;
             if (args != null && args.Length > 0)
             {
-                foreach (string ctrlKey in args)
+                foreach (string segment in args)
                 {
-                    sk = sk + "\\" + ctrlKey;
+                    sk = sk + "\\" + segment;
                 }
             }
 
@@ -288,13 +288,13 @@ namespace RalleRa
                                 if (string.IsNullOrEmpty(itemValue))
                                     continue;
 
-                                string? cleanupTool = subOpenKey.GetValue(returnKey) as string;
-                                if (string.IsNullOrEmpty(cleanupTool))
+                                string? returnValue = subOpenKey.GetValue(returnKey) as string;
+                                if (string.IsNullOrEmpty(returnValue))
                                     continue;
 
                                 // 조건을 만족하는 string 추가
                                 if (itemValue.Contains(value))
-                                    list.Add(cleanupTool);
+                                    list.Add(returnValue);
                                 else
                                     continue;
                             }
