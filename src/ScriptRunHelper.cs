@@ -222,17 +222,17 @@ namespace RalleRa
                     string target = GetString(lines, $"TARGET_{count}");
                     string targetPath = GetString(lines, $"TARGETPATH_{count}");
 
-                    string sourcePath2 = $"{dirPath}\\{sourcePath}\\{source}";
-                    string targetPath2 = $"{dirPath}\\{targetPath}\\{target}";
+                    string sourceFullPath = $"{dirPath}\\{sourcePath}\\{source}";
+                    string targetFullPath = $"{dirPath}\\{targetPath}\\{target}";
 
                     // Both files and the target folder are checked before anything is touched. A
                     // violation aborts the remaining entries and is reported through onFailed.
-                    if (!IsInsideDirectory(dirPath, sourcePath2)
-                        || !IsInsideDirectory(dirPath, targetPath2)
+                    if (!IsInsideDirectory(dirPath, sourceFullPath)
+                        || !IsInsideDirectory(dirPath, targetFullPath)
                         || !IsInsideDirectory(dirPath, dirPath + "\\" + targetPath + "\\"))
-                        throw new UnauthorizedAccessException($"Path is outside the install folder: {sourcePath2} -> {targetPath2}");
+                        throw new UnauthorizedAccessException($"Path is outside the install folder: {sourceFullPath} -> {targetFullPath}");
 
-                    if (!sourcePath2.FileExists())
+                    if (!sourceFullPath.FileExists())
                         break;
 
                     // The target folder is created on demand, so File.Copy does not fail on a
@@ -241,7 +241,7 @@ namespace RalleRa
                         (dirPath + "\\" + targetPath).CreateDirectory();
 
                     // An existing target file is overwritten.
-                    sourcePath2.FileCopy(targetPath2, true);
+                    sourceFullPath.FileCopy(targetFullPath, true);
                     count++;
                 }
 
