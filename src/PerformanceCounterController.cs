@@ -29,9 +29,9 @@ internal class PerformanceCounterController
     /// Enumerates every instance of the named WMI class.
     /// </summary>
     [SupportedOSPlatform("windows")]
-    private static ManagementObjectCollection GetManagementClass(String processorName)
+    private static ManagementObjectCollection GetManagementClass(String className)
     {
-        using (var mc = new ManagementClass(processorName))
+        using (var mc = new ManagementClass(className))
         {
             return mc.GetInstances();
         }
@@ -41,9 +41,9 @@ internal class PerformanceCounterController
     /// Runs a full instance query only to count the results.
     /// </summary>
     [SupportedOSPlatform("windows")]
-    public static int GetManagementClassCount(String processorName)
+    public static int GetManagementClassCount(String className)
     {
-        using var instances = GetManagementClass(processorName);
+        using var instances = GetManagementClass(className);
         return instances.Count;
     }
 
@@ -52,18 +52,18 @@ internal class PerformanceCounterController
     /// to the class name, as GetNetCardMACAddress does.
     /// </summary>
     [SupportedOSPlatform("windows")]
-    private static ManagementObjectCollection GetManagementObjectSearcher(String processorName)
+    private static ManagementObjectCollection GetManagementObjectSearcher(String className)
     {
-        using (var mc = new ManagementObjectSearcher("select * from " + processorName))
+        using (var mc = new ManagementObjectSearcher("select * from " + className))
         {
             return mc.Get();
         }
     }
 
     [SupportedOSPlatform("windows")]
-    public static int GetManagementObjectCount(String processorName)
+    public static int GetManagementObjectCount(String className)
     {
-        using var results = GetManagementObjectSearcher(processorName);
+        using var results = GetManagementObjectSearcher(className);
         return results.Count;
     }
 
@@ -73,12 +73,12 @@ internal class PerformanceCounterController
     /// returned.
     /// </summary>
     [SupportedOSPlatform("windows")]
-    private static String[] GetManagementObjectNames(String processorName, String key)
+    private static String[] GetManagementObjectNames(String className, String key)
     {
         var NameList = new List<String>();
         try
         {
-            using var results = GetManagementObjectSearcher(processorName);
+            using var results = GetManagementObjectSearcher(className);
             foreach (ManagementObject queryObj in results)
             {
                 if (queryObj[key] != null)
@@ -99,9 +99,9 @@ internal class PerformanceCounterController
     /// callers never get an out-of-range exception from here.
     /// </summary>
     [SupportedOSPlatform("windows")]
-    private static String GetManagementObjectName(String processorName, String key, int index = 0)
+    private static String GetManagementObjectName(String className, String key, int index = 0)
     {
-        var names = GetManagementObjectNames(processorName, key);
+        var names = GetManagementObjectNames(className, key);
         if (0 < names.Length)
         {
             if (index >= names.Length)
@@ -125,12 +125,12 @@ internal class PerformanceCounterController
     /// (for example from a null Value) keeps only the entries read before it.
     /// </summary>
     [SupportedOSPlatform("windows")]
-    private static String[] GetManagementClasses(String processorName, String key)
+    private static String[] GetManagementClasses(String className, String key)
     {
         var NameList = new List<String>();
         try
         {
-            using var instances = GetManagementClass(processorName);
+            using var instances = GetManagementClass(className);
             foreach (ManagementObject queryObj in instances)
             {
                 var val = queryObj.Properties[key];
@@ -151,9 +151,9 @@ internal class PerformanceCounterController
     /// Always returns the first entry whatever index is passed; empty when there are no entries.
     /// </summary>
     [SupportedOSPlatform("windows")]
-    private static String GetManagementClass(String processorName, String key, int index = 0)
+    private static String GetManagementClass(String className, String key, int index = 0)
     {
-        var names = GetManagementClasses(processorName, key);
+        var names = GetManagementClasses(className, key);
         if (0 < names.Length)
         {
             if (index > names.Length)
