@@ -409,15 +409,15 @@ internal class PerformanceCounterController
     [SupportedOSPlatform("windows")]
     public static string[] GetDiskVolumeSerialNumber()
     {
-        List<string> msgList = new List<string>();
+        List<string> deviceIds = new List<string>();
 
         using var instances = GetManagementClass("Win32_LogicalDisk");
         foreach (ManagementObject obj in instances)
         {
-            msgList.Add(obj["deviceid"].ToString());
+            deviceIds.Add(obj["deviceid"].ToString());
         }
 
-        return msgList.ToArray();
+        return deviceIds.ToArray();
     }
 
     /// <summary>물리 하드디스크 사이즈</summary>
