@@ -68,32 +68,32 @@ public static class ProcessHelper
         processes[0].Kill();
     }
 
-    public static void CheckProcessRun(string dirPath, Action onExited, Action<string> onFailed, bool isExited = true)
+    public static void CheckProcessRun(string filePath, Action onExited, Action<string> onFailed, bool isExited = true)
     {
-        var name = FileExtension.GetFileNameWithoutExtension(dirPath);
+        var name = FileExtension.GetFileNameWithoutExtension(filePath);
         // Nothing is started while a process with the file's name (without extension) is already
         // running.
         if (FindProcess(name))
         {
-            onFailed?.Invoke("Find Process: " + dirPath);
+            onFailed?.Invoke("Find Process: " + filePath);
             return;
         }
 
-        Process(dirPath, onExited, onFailed, isExited);
+        Process(filePath, onExited, onFailed, isExited);
     }
 
-    public static void Process(string dirPath, Action onExited, Action<string> onFailed, bool isExited = true)
+    public static void Process(string filePath, Action onExited, Action<string> onFailed, bool isExited = true)
     {
         try
         {
-            if (!dirPath.FileExists())
+            if (!filePath.FileExists())
             {
-                onFailed?.Invoke("Not Find File : " + dirPath);
+                onFailed?.Invoke("Not Find File : " + filePath);
                 return;
             }
 
             System.Diagnostics.Process process = new System.Diagnostics.Process();
-            process.StartInfo = new ProcessStartInfo { FileName = dirPath, UseShellExecute = true };
+            process.StartInfo = new ProcessStartInfo { FileName = filePath, UseShellExecute = true };
             // runas needs UseShellExecute = true and asks for elevation. A declined prompt
             // surfaces as a Win32Exception.
             process.StartInfo.Verb = "runas"; // admin 권한으로 실행
