@@ -243,7 +243,6 @@ internal class PerformanceCounterController
     [SupportedOSPlatform("windows")]
     public static String GetSystemType()
     {
-        var msgList = new List<string>();
         var systemType = String.Empty;
 
         using var instances = GetManagementClass("Win32_ComputerSystem");

@@ -478,7 +478,6 @@ namespace RalleRa
         [SupportedOSPlatform("windows")]
         public static bool IsRegistryPath(string registKey, string key, Action<string> onFailed)
         {
-            List<string> list = new List<string>();
             RegistryHive[] allRegistryHives = new RegistryHive[]
             {
                 RegistryHive.CurrentUser,
