@@ -63,13 +63,13 @@ namespace RalleRa
             this.Speed = adapter.Speed;
             // Hex digits with no separators, and empty when the adapter has no hardware address.
             this.PhysicalAddress = adapter.GetPhysicalAddress().ToString();
-            var tmp = adapter.GetIPProperties().DnsAddresses;
+            var dnsAddresses = adapter.GetIPProperties().DnsAddresses;
             // An adapter with no DNS servers gets an empty array, never null.
-            this.dnsIPs = new string[tmp.Count];
-            if (tmp.Count > 0)
+            this.dnsIPs = new string[dnsAddresses.Count];
+            if (dnsAddresses.Count > 0)
             {
                 int idx = 0;
-                foreach (var dns in tmp)
+                foreach (var dns in dnsAddresses)
                 {
                     this.dnsIPs[idx] = dns.ToString();
                     idx++;
