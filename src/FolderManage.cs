@@ -110,14 +110,14 @@ namespace RalleRa
 
         public override void Worker_DoWork(object sender, DoWorkEventArgs eventArgs)
         {
-            int filesCopied = 0;
+            int filesDeleted = 0;
             try
             {
-                this.DeleteFolder(FolderPath, ref filesCopied , (BackgroundWorker)sender , eventArgs);
+                this.DeleteFolder(FolderPath, ref filesDeleted , (BackgroundWorker)sender , eventArgs);
 
                 if (!eventArgs.Cancel)
                 {
-                    Completed(filesCopied);
+                    Completed(filesDeleted);
                 }
             }
             catch (Exception ex)
