@@ -48,16 +48,16 @@ public static class FileCheckHelper
                 string crc = BitConverter.ToString(hash).Replace("-", "").ToLower();
                 if (!string.IsNullOrEmpty(crc))
                 {
-                    string calMD5 = crc.Replace("0x", ""); // CRC 계산
-                    string fileMD5 = fileCRC.Replace("0x", ""); // File CRC 정보
+                    string calCRC = crc.Replace("0x", ""); // CRC 계산
+                    string expectedCRC = fileCRC.Replace("0x", ""); // File CRC 정보
 
-                    if (!string.IsNullOrEmpty(fileMD5) && string.Equals(calMD5, fileMD5, StringComparison.OrdinalIgnoreCase))
+                    if (!string.IsNullOrEmpty(expectedCRC) && string.Equals(calCRC, expectedCRC, StringComparison.OrdinalIgnoreCase))
                     {
                         onSuccess?.Invoke();
                     }
                     else
                     {
-                        onFailed?.Invoke($"{fileMD5} != {calMD5}({hash})");
+                        onFailed?.Invoke($"{expectedCRC} != {calCRC}({hash})");
                     }
                 }
             }
