@@ -80,7 +80,7 @@ namespace RalleRa
             // pile up.
             foreach (var languageData in this.PatcherPageViewModel.GameSettingData.GameLanguages)
             {
-                var colorMenuItem = new MenuItem()
+                var languageMenuItem = new MenuItem()
                 {
                     Header = EnumHelper.GetLanguageText(languageData.Language),
                     Command = this.PatcherPageViewModel.LanguageCommand,
@@ -88,7 +88,7 @@ namespace RalleRa
                     Style = resource,
                 };
 
-                LanguageMenu.Items.Add(colorMenuItem);
+                LanguageMenu.Items.Add(languageMenuItem);
                 
             }
 
@@ -136,14 +136,14 @@ namespace RalleRa
             }
         }
 
-        public void SetEnabledPage(bool isState)
+        public void SetEnabledPage(bool isEnabled)
         {
             // Dispatcher.Invoke makes this safe to call from a non-UI thread, because the window
             // can only be touched on the UI thread.
             this.Dispatcher.Invoke(() =>
             {
                 var mainWindow = Application.Current.MainWindow as MainWindow;
-                mainWindow?.SetEnabledPage(isState);
+                mainWindow?.SetEnabledPage(isEnabled);
             }, System.Windows.Threading.DispatcherPriority.Normal);
         }
 
