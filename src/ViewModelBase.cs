@@ -10,9 +10,9 @@ namespace RalleRa
         public virtual void NotifyChanged(params string[] propertyNames)
         {
             // An empty array raises no events.
-            foreach (var parameter in propertyNames)
+            foreach (var propertyName in propertyNames)
             {
-                this.OnPropertyChanged(new PropertyChangedEventArgs(parameter));
+                this.OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
             }
         }
 
