@@ -27,11 +27,11 @@ namespace RalleRa
         /// This method can add additional execution conditions.
         /// </summary>
         /// <param name="execute"></param>
-        /// <param name="defaultCanExecute"></param>
-        public RelayCommand(Action execute, Func<bool> defaultCanExecute)
+        /// <param name="canExecute"></param>
+        public RelayCommand(Action execute, Func<bool> canExecute)
         {
             this.execute = execute;
-            this.canExecute = defaultCanExecute;
+            this.canExecute = canExecute;
         }
 
         /// <summary>
