@@ -41,8 +41,8 @@ namespace RalleRa
                     {
                         if (serverData.GameType.ToLower().Equals(gameType.ToString().ToLower()))
                         {
-                            string result = serverData.ID.Replace($"{serverData.GameType.ToLower()}_", "");
-                            if (url.ToLower().Contains(result.ToLower()))
+                            string idSuffix = serverData.ID.Replace($"{serverData.GameType.ToLower()}_", "");
+                            if (url.ToLower().Contains(idSuffix.ToLower()))
                             {
                                 return serverData.GetServerAddress(null);
                             }
