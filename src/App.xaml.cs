@@ -90,7 +90,7 @@ namespace RalleRa
                 Thread.CurrentThread.CurrentUICulture = currentCulture;
                 LangStr.Culture = currentCulture;
 
-                var message = $"{(String)LangStr.TEXT_MESSAGE_66} | Code : {ErrorCode.LauncherIsAlreadyRunning.ToInt()}\n - {(String)LangStr.TEXT_MESSAGE_34}";
+                var message = $"{LangStr.TEXT_MESSAGE_66} | Code : {ErrorCode.LauncherIsAlreadyRunning.ToInt()}\n - {LangStr.TEXT_MESSAGE_34}";
 
                 LogController.Error($"[App] Launcher Is Already Running | Code : {ErrorCode.LauncherIsAlreadyRunning.ToInt()}.{ErrorCode.LauncherIsAlreadyRunning}");
                 // Only Yes ends this copy; No lets a second copy carry on starting.
