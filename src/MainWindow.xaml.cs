@@ -238,7 +238,7 @@ namespace RalleRa
                 string message = $"[Exception] [GetHardwareInfo] " + ex.Message;
                 // Any failure stops the remaining logging; the error is logged with a fixed prefix
                 // 26 and the hardware-load error code.
-                LogController.Error($"{message} | Code : {26}.{ErrorCode.LoadHardwareInfoFailed}");
+                LogController.Error($"{message} | Code : {(int)ErrorCode.LoadHardwareInfoFailed}.{ErrorCode.LoadHardwareInfoFailed}");
                 Console.WriteLine(message);
             }
         }
