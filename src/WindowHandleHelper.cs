@@ -15,7 +15,7 @@ namespace RalleRa
         public delegate bool EnumWindowCallback(int hwnd, int lParam);
 
         [DllImport("user32.dll")]
-        public static extern int EnumWindows(EnumWindowCallback callback, int y);
+        public static extern int EnumWindows(EnumWindowCallback callback, int lParam);
 
         [DllImport("user32.dll")]
         public static extern int GetParent(int hWnd);
@@ -36,7 +36,7 @@ namespace RalleRa
         public static extern bool ShowWindowAsync(IntPtr hWnd, int nCmdShow);
 
         [DllImport("user32.dll")]
-        public static extern bool Get(IntPtr hWnd, int nCmdShow);
+        public static extern bool ShowWindow(IntPtr hWnd, int nCmdShow);
 
         [DllImport("user32.dll")]
         public static extern IntPtr FindWindow(string lpClassName, string lpWindowName);
