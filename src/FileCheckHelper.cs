@@ -73,7 +73,6 @@ public static class FileCheckHelper
     /// </summary>
     public static string CRCFileCheck(string filePath)
     {
-        string fileName = filePath.GetFileName();
         if (!filePath.FileExists())
         {
             return string.Empty;

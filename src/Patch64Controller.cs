@@ -78,7 +78,6 @@ namespace RalleRa
             string FileName                 = string.Empty;
             long progressValue              = 0;
             string[] msgParts               = new string[2];
-            int[] numArray                  = new int[3];
             long progressTotal              = 0L;
             long progressCurrent            = 0L;
             long progressRelative           = 0L;
