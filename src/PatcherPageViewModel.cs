@@ -171,7 +171,7 @@ namespace RalleRa
             System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.CurrentCulture;
             System.Threading.Thread.CurrentThread.CurrentUICulture = System.Globalization.CultureInfo.CurrentCulture;
             System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.CurrentCulture;
-            LogInfo($"{"PatcherPageViewModel.SetLanguage"} {gameLanguage.Language}");
+            LogInfo($"PatcherPageViewModel.SetLanguage {gameLanguage.Language}");
 
             this.LauncherConfig.Language = this.GameSettingData.SelectLanguageIndex;
         }
@@ -219,8 +219,7 @@ namespace RalleRa
 
         public string GetShowUrl(string url)
         {
-            string serverType = string.Empty;
-            serverType = GameSettingData.ServerType;
+            string serverType = GameSettingData.ServerType;
             if (MainWindow.MainWindowViewModel.LauncherSettingData.IsDebugMode())
                 return url;
 
@@ -426,8 +425,6 @@ namespace RalleRa
                         string patchServerAddress = patcherData.ServerAddress;
                         string patchInfoFile = patcherData.PatchInfoFile;
 
-                        string logUrl = patchServerAddress + "/" + patchInfoFile;
-
                         string patchInfoFilePath = patcherData.LocalPatchInfoFilePath;
                         FileExtension.FileDelete(patchInfoFilePath);
 
@@ -450,10 +447,6 @@ namespace RalleRa
                 case PatchState.PatchInfoFileCheck:
                     {
                         #region
-                        string patchServerAddress = patcherData.ServerAddress;
-                        string patchInfoFile = patcherData.PatchInfoFile;
-                        string logUrl = patchServerAddress + "/" + patchInfoFile;
-
                         string patchInfoFilePath = patcherData.LocalPatchInfoFilePath;
                         DirectoryExtension.CreateDirectory(patcherData.LocalGameBinDir);
 
@@ -616,7 +609,7 @@ namespace RalleRa
                         string downloadFilePath = MainWindowViewModel.LauncherDir + @"/" + patcherFileName;
                         string patchDataFileServerAddress = patchServerAddress + @"/" + patcherFileName;
                         if (patcherData.GameType >= GameType.TVNX)
-                            patchDataFileServerAddress = $"{patchServerAddress}/{"Launcher"}/{patcherFileName}";
+                            patchDataFileServerAddress = $"{patchServerAddress}/{BasePath.ServerLauncherPath}/{patcherFileName}";
 
                         SetUILabel(RalleRa.Resources.LangStr.TEXT_MESSAGE_41, patcherFileName);
 
@@ -857,7 +850,7 @@ namespace RalleRa
                             process.VersionInfo = versionInfo;
                             process.WebFileSize = webFileSize;
                             AddPatchProcess(process);
-                            LogFormat(Status.None, state, nextState, $"[Not Local File] {downloadFilePath}"); ;
+                            LogFormat(Status.None, state, nextState, $"[Not Local File] {downloadFilePath}");
 
                             break;
                         }
@@ -873,7 +866,7 @@ namespace RalleRa
                             process.VersionInfo = versionInfo;
                             process.WebFileSize = webFileSize;
                             AddPatchProcess(process);
-                            LogFormat(Status.None, state, nextState, $"[Failed CRC] {downloadFilePath} : Local FileSize({localFileSize}) > webFileSize({webFileSize})"); ;
+                            LogFormat(Status.None, state, nextState, $"[Failed CRC] {downloadFilePath} : Local FileSize({localFileSize}) > webFileSize({webFileSize})");
 
                             break;
                         }
@@ -927,7 +920,6 @@ namespace RalleRa
                         patchProcess.NextState = PatchState.DownloadPatchFileCRCCheck;
                         VersionInfo versionInfo = patchProcess.VersionInfo;
 
-                        int versionInfoCount = patcherData.GetVersionInfoCount(state);
                         DownloadFile(patchProcess, patchServerAddress, patchDataFile, fileSize, downloadPath, version, () =>
                         {
                             System.Threading.Thread.Sleep(10);
@@ -1213,8 +1205,6 @@ namespace RalleRa
 
                         patchProcess.NextState = PatchState.RecoveryDownloadPatchFileCRCCheck;
                         VersionInfo versionInfo = patchProcess.VersionInfo;
-
-                        int versionInfoCount = patcherData.GetVersionInfoCount(state);
 
                         LogFormat(Status.Start, state, patchDataFile);
 
@@ -1591,7 +1581,6 @@ namespace RalleRa
                         double fileSize = patchProcess.WebFileSize;
                         patchProcess.NextState = PatchState.CCDownloadPatchFileCRCCheck;
                         CCVersionInfo versionInfo = patchProcess.CCVersionInfo;
-                        int versionInfoCount = patcherData.GetVersionInfoCount(state);
 
                         LogFormat(Status.Start, state, $"{patchDataFile} {fileSize}({FileExtension.GetFileSize(fileSize)})");
 
@@ -2616,7 +2605,7 @@ namespace RalleRa
                 SetUILabel(RalleRa.Resources.LangStr.TEXT_MESSAGE_38);
                 nextState = PatchState.PatchFailed;
 
-                MessageBoxExtension.Error($"{RalleRa.Resources.LangStr.TEXT_MESSAGE_38} | Code : {(int)errorCode}"); ;
+                MessageBoxExtension.Error($"{RalleRa.Resources.LangStr.TEXT_MESSAGE_38} | Code : {(int)errorCode}");
                 AddPatchProcess(new PatchProcess(nextState));
                 LogError($"[Patch] [{(int)state}. {state}] [Error] {logUrl} : {error} -> [{(int)nextState}. {nextState}] / Time : {Stopwatch.Elapsed} | Code : {(int)errorCode}.{errorCode}");
             });
