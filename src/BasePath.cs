@@ -39,7 +39,7 @@ namespace RalleRa
         public const string BackupHashFileName = "NX_HASH_VER_{0}.gfz";
 
         public const string V3EppDirectoryPath = @"C:\Program Files\AhnLab\V3IS90\AHC\X64";
-        public const string V3SetupFileName = $"EPPAgentSetup.exe";
+        public const string V3SetupFileName = "EPPAgentSetup.exe";
         public static string V3SetupFilePath => $@"{ClientRootFolderName}\{ClientUtilityFolderName}\{V3SetupFileName}";
 
         public const string GBSFileName = "GBSAgent.exe";

@@ -1991,7 +1991,7 @@ namespace RalleRa
 
                         MainWindow.SetEnabledExitButton(false);
                         string backupVersion = FileExtension.FileLoad(BasePath.BackupVersionPath(LauncherConfig.BackupPath));
-                        string downloadFile = string.Format("NX_HASH_VER_{0}.gfz", backupVersion);
+                        string downloadFile = string.Format(BasePath.BackupHashFileName, backupVersion);
 
                         string downloadFilePath = MainWindowViewModel.LauncherDir + "\\" + downloadFile;
 
@@ -2056,7 +2056,7 @@ namespace RalleRa
                         string downloadPath = MainWindowViewModel.LauncherDir;
                         string versionPath = BasePath.BackupVersionPath(LauncherConfig.BackupPath);
                         string backupVersion = FileExtension.FileLoad(versionPath);
-                        string downloadFile = string.Format("NX_HASH_VER_{0}.gfz", backupVersion);
+                        string downloadFile = string.Format(BasePath.BackupHashFileName, backupVersion);
                         string downloadFilePath = downloadPath + @"\" + downloadFile;
 
                         HashVersion hashVersion = new HashVersion(downloadFilePath);
@@ -2420,7 +2420,7 @@ namespace RalleRa
                     }
                 case PatchState.LauncherStart:
                     {
-                        if (this.GameSettingData.ServerType.Contains("KOR") && !DirectoryExtension.DirectoryExists("C:\\Program Files\\AhnLab\\V3IS90\\AHC\\X64"))
+                        if (this.GameSettingData.ServerType.Contains("KOR") && !DirectoryExtension.DirectoryExists(BasePath.V3EppDirectoryPath))
                         {
                             ProcessHelper.CheckProcessRun($@"{patcherData.LocalGameRootDir}\U1Project\Utility\EPPAgentSetup.exe", () =>
                             {
@@ -2580,7 +2580,7 @@ namespace RalleRa
                 if (nextState == PatchState.PatchFailed) return;
 
                 CCPatchInfo patchInfo = null;
-                if (patchInfoFilePath.Contains("Version.gfz") == true)
+                if (patchInfoFilePath.Contains(BasePath.VersionFileName) == true)
                     patchInfo = new CCPatchInfo(XmlLoaderHelper.LoadXML<NXVersionInfo>(patchInfoFilePath));
                 else
                     patchInfo = XmlLoaderHelper.LoadXML<CCPatchInfo>(patchInfoFilePath);
